@@ -31,6 +31,8 @@ internal static class Program
         // The window must exist before any other Raylib call, including the screen-size queries
         // that modals make when they compute their bounds.
         Raylib.InitWindow(windowWidth, windowHeight, title);
+        // Escape closes modals, the browser and the info view, so it must not be raylib's exit key.
+        Raylib.SetExitKey(KeyboardKey.Null);
         
         if (ConfigManager.IsFullscreen())
         {
@@ -92,7 +94,7 @@ internal static class Program
         {
             // Only the windowed size is stored, so a borderless fullscreen resolution never
             // replaces the saved window size.
-            if (!Raylib.IsWindowState(ConfigFlags.BorderlessWindowed))
+            if (!Raylib.IsWindowState(ConfigFlags.BorderlessWindowMode))
             {
                 ConfigManager.SetInt("WindowWidth", Raylib.GetScreenWidth());
                 ConfigManager.SetInt("WindowHeight", Raylib.GetScreenHeight());

@@ -53,7 +53,7 @@ public static class UpdateChecker
                 _httpClient.Timeout = TimeSpan.FromSeconds(5);
             }
 
-            var response = await _httpClient.GetAsync(UpdateCheckUrl);
+            var response = await _httpClient.GetAsync(Environment.GetEnvironmentVariable("TRICKYTRACKER_UPDATE_URL") ?? UpdateCheckUrl);
             // Non-success status throws HttpRequestException, reported as a network error.
             response.EnsureSuccessStatusCode();
 

@@ -524,8 +524,8 @@ public static class SegmentEditor
             if (note > 0) // Only transpose actual notes (not empty/rest or note off)
             {
                 int newNote = note + semitones;
-                // Clamp to valid range (1 to 36)
-                segment.Notes[i].Note = Math.Clamp(newNote, 1, 36);
+                // Clamp to the period table's notes (1 to 48)
+                segment.Notes[i].Note = Math.Clamp(newNote, 1, MusicData.AmigaPeriods.Length - 1);
             }
         }
 

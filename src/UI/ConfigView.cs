@@ -129,8 +129,8 @@ public class ConfigView : UIComponent
                 // again to undo it.
                 UIManager.ForceLayoutRecalculation(); // Recalculate layouts when font scale changes
             },
-            step: 10,
-            formatter: (val) => $"{val * 10}%");
+            doubleClickResetValue: 10,
+            valueFormatter: (val) => $"{val * 10}%");
         fontSlider.CanFocus = true;
         _propertyBox.AddProperty("Font Scale", fontSlider);
 

@@ -323,11 +323,11 @@ public class InfoView : UIComponent
             for (int noteIndex = 0; noteIndex < segment.Notes.Length; noteIndex++)
             {
                 NoteData note = segment.Notes[noteIndex];
-                // Instrument values 1..8 map to bank slots 0..7; 0 and anything above 8 are
-                // skipped and never produce a location.
-                if (note.Instrument > 0 && note.Instrument <= 8)
+                // Notes hold bank slots 0..7; empty cells and other values never produce a
+                // location.
+                if (note.Note > 0 && note.Instrument >= 0 && note.Instrument < 8)
                 {
-                    InstrumentModel? instrument = InstrumentBank.GetInstrument(note.Instrument - 1);
+                    InstrumentModel? instrument = InstrumentBank.GetInstrument(note.Instrument);
                     if (instrument != null)
                     {
                         // Truncates to 16 characters exactly as the table label does; the match is

@@ -792,7 +792,23 @@ namespace TrickyTracker.UI
             _bottomLeftToastManager.Clear();
         }
 
-        public static void ShowOptimizationHints() { }
+        /// <summary>
+        /// Refills the persistent bottom stack with one hint for each kind of item that the Info
+        /// view marks as used only once, and one for merged duplicate segments.
+        /// </summary>
+        public static void ShowOptimizationHints()
+        {
+            ClearBottomLeftToasts();
+            var exportData = ExportDataBuilder.Build();
+            int notes = exportData.NoteEntries.Count(n => n.NoteId != 0 && n.UsageCount == 1);
+            int instruments = exportData.InstrumentEntries.Count(i => i.UsageCount == 1);
+            int segments = exportData.SegmentUsageCounts.Values.Count(c => c == 1);
+            if (notes > 0) ShowBottomLeftToast($"{notes} note(s) used only once", ToastManager.Severity.Warning, "hint_notes");
+            if (instruments > 0) ShowBottomLeftToast($"{instruments} instrument(s) used only once", ToastManager.Severity.Warning, "hint_instruments");
+            if (segments > 0) ShowBottomLeftToast($"{segments} segment(s) used only once", ToastManager.Severity.Warning, "hint_segments");
+            if (exportData.DeduplicatedSegments.Count > 0) ShowBottomLeftToast($"{exportData.DeduplicatedSegments.Count} duplicate segment(s) merged", ToastManager.Severity.Notice, "hint_duplicates");
+        }
+
         public static void ShowStartupUpdateStatus()
         {
             if (UpdateChecker.CurrentStatus == UpdateChecker.CheckStatus.UpdateAvailable && UpdateChecker.LatestVersion != null)

@@ -91,7 +91,7 @@ public class UpdateCheckUI : UIComponent
 
         if (UpdateChecker.CurrentStatus == UpdateChecker.CheckStatus.UpToDate)
         {
-            UIManager.Toast("Up to date", level: ToastManager.Severity.Notice, action: null);
+            UIManager.Toast("Up to date", level: ToastManager.Severity.Notice);
             return;
         }
 
