@@ -29,7 +29,8 @@ public static class AsmExporter
         sb.AppendLine($"; Compression score : {CompressionMetrics.ComputeCompressionScore()}");
         sb.AppendLine();
 
-        // Periods are stored halved; the importer and the replay routine double them.
+        // Periods are stored halved, which is the Paula period of the editor's pitch; the
+        // importer doubles them back.
         sb.AppendLine("note_table:");
         for (int i = 0; i < exportData.NoteEntries.Count; i++)
         {
@@ -57,7 +58,8 @@ public static class AsmExporter
         sb.AppendLine();
 
         // The slides are scaled so that the importer's conversion (pitch -x / 4, volume x * 4)
-        // gives the editor's values back: pitch in 1/16 periods and volume in steps, both a tick.
+        // gives the editor's values back: pitch in 1/32 Paula periods and volume in steps, both a
+        // tick.
         sb.AppendLine("instrument_data:");
         foreach (var entry in exportData.InstrumentEntries.OrderBy(e => e.ExportIndex))
         {
@@ -111,9 +113,9 @@ public static class AsmExporter
         sb.AppendLine($"WAVE_LENGTH = {InstrumentModel.BlendedWaveformLength}");
         sb.AppendLine("""
             MIN_PERIOD = 113
-            CH_PERIOD = 0                   ; long: period in 1/16 steps
+            CH_PERIOD = 0                   ; long: Paula period in 1/32 steps
             CH_VOLUME = 4                   ; word: 0..64
-            CH_PITCH_SLIDE = 6              ; word: 1/16 periods a tick
+            CH_PITCH_SLIDE = 6              ; word: 1/32 Paula periods a tick
             CH_VOLUME_SLIDE = 8             ; word: volume steps a tick
             CH_SIZE = 10
 
@@ -265,10 +267,10 @@ public static class AsmExporter
                 add.w   d3,d3
                 moveq   #0,d0
                 move.w  0(a3,d3.w),d0
-                lsl.l   #5,d0                   ; doubled, in 1/16 steps
+                lsl.l   #5,d0                   ; the halved period is Paula's
                 move.l  d0,CH_PERIOD(a4)
                 move.w  d6,$dff096              ; channel DMA off
-                lsr.l   #4,d0
+                lsr.l   #5,d0
                 move.w  d0,6(a6)                ; period
                 moveq   #0,d1
                 move.w  d2,d1
@@ -299,7 +301,8 @@ public static class AsmExporter
             .done:
                 rts
 
-            ; Every tick: volume += slide, clamped to 0..64; period += pitch slide, floored.
+            ; Every tick: volume += slide, clamped to 0..64; period += pitch slide, floored at
+            ; the editor's 113 (56.5 for Paula).
             tt_apply_slides:
                 lea     tt_channels,a4
                 lea     $dff0a0,a6
@@ -325,7 +328,7 @@ public static class AsmExporter
                 move.l  #MIN_PERIOD*16,d0
             .period:
                 move.l  d0,CH_PERIOD(a4)
-                lsr.l   #4,d0
+                lsr.l   #5,d0
                 move.w  d0,6(a6)
             .next:
                 lea     CH_SIZE(a4),a4
