@@ -113,24 +113,25 @@ public static class MusicData
     }
 
     /// <summary>
-    /// One past the last segment that holds a note or is arranged, so exactly one fresh segment is
-    /// reachable, never past the hard cap.
+    /// The highest id worth offering: one past the last segment that holds a note, or the last
+    /// arranged one if higher. One fresh segment is reachable, and arranging it does not open the
+    /// next; never past the hard cap.
     /// </summary>
     public static int GetSoftMaxSegmentIndex()
     {
-        int last = -1;
+        int max = 0;
         for (int i = 0; i < Segments.Count; i++)
         {
-            if (Segments[i].Notes.Any(n => !n.IsEmpty)) last = i;
+            if (Segments[i].Notes.Any(n => !n.IsEmpty)) max = i + 1;
         }
         foreach (ChannelArrangement channel in ChannelArrangements)
         {
             for (int position = 0; position < ArrangementLength; position++)
             {
-                last = Math.Max(last, channel.SegmentIndices[position]);
+                max = Math.Max(max, channel.SegmentIndices[position]);
             }
         }
-        return Math.Min(last + 1, MaxSegmentIndex);
+        return Math.Min(max, MaxSegmentIndex);
     }
 
     /// <summary>
