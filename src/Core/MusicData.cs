@@ -29,15 +29,13 @@ public static class MusicData
         214, 202, 190, 180, 170, 160, 151, 143, 135, 127, 120, 113
     ];
 
+    private static readonly string[] _pitchNames = ["C-", "C#", "D-", "D#", "E-", "F-", "F#", "G-", "G#", "A-", "A#", "B-"];
+
     /// <summary>
     /// "---" for note 0, then "C-2", "C#2" ... "B-5", one name per AmigaPeriods entry.
     /// </summary>
     public static readonly string[] NoteNames =
-    [
-        "---",
-        .. Enumerable.Range(0, AmigaPeriods.Length - 1).Select(i =>
-            new[] { "C-", "C#", "D-", "D#", "E-", "F-", "F#", "G-", "G#", "A-", "A#", "B-" }[i % 12] + (2 + i / 12))
-    ];
+        ["---", .. Enumerable.Range(0, AmigaPeriods.Length - 1).Select(i => _pitchNames[i % 12] + (2 + i / 12))];
 
     public static List<Segment> Segments { get; } = [];
     public static ChannelArrangement[] ChannelArrangements { get; } = [new(0), new(0), new(0), new(0)];
