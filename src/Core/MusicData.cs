@@ -174,7 +174,7 @@ public static class MusicData
         while (Segments.Count > 1)
         {
             int last = Segments.Count - 1;
-            bool arranged = ChannelArrangements.Any(c => c.SegmentIndices.Take(ArrangementLength).Contains(last));
+            bool arranged = ChannelArrangements.Any(c => c.SegmentIndices.Contains(last));
             if (arranged || Segments[last].Notes.Any(n => !n.IsEmpty)) break;
             Segments.RemoveAt(last);
         }
@@ -185,7 +185,7 @@ public static class MusicData
     /// </summary>
     public static bool IsInstrumentUsed(int instrumentIndex)
     {
-        foreach (int segmentIndex in ChannelArrangements.SelectMany(c => c.SegmentIndices.Take(ArrangementLength)).Distinct())
+        foreach (int segmentIndex in ChannelArrangements.SelectMany(c => c.SegmentIndices).Distinct())
         {
             if (segmentIndex >= 0 && segmentIndex < Segments.Count &&
                 Segments[segmentIndex].Notes.Any(n => n.Note > 0 && n.Instrument == instrumentIndex))
