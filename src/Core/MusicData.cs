@@ -41,9 +41,18 @@ public static class MusicData
     public static ChannelArrangement[] ChannelArrangements { get; } = [new(0), new(0), new(0), new(0)];
 
     /// <summary>
-    /// Rows of the arrangement; every channel's SegmentIndices covers exactly this many.
+    /// Rows of the arrangement; every channel's SegmentIndices covers exactly this many. Setting it
+    /// assigns the arrangement cursor again, so that its setter clamps it into the new length.
     /// </summary>
-    public static int ArrangementLength { get; private set; }
+    public static int ArrangementLength
+    {
+        get;
+        private set
+        {
+            field = value;
+            Editing.ArrangementEditor.CurrentPosition = Editing.ArrangementEditor.CurrentPosition;
+        }
+    }
 
     /// <summary>
     /// 50 Hz frames each segment row lasts, 0..0x20; a 0 row takes no time.
@@ -99,6 +108,7 @@ public static class MusicData
         if (segmentIndex < 0 || segmentIndex > MaxSegmentIndex) return;
 
         Editing.UndoManager.SaveSnapshot();
+        EnsureSegmentExists(segmentIndex);
         ChannelArrangements[channel].SegmentIndices[position] = segmentIndex;
     }
 

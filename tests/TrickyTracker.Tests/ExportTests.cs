@@ -31,6 +31,20 @@ public class ExportTests : SongTest
     }
 
     [Fact]
+    public void FreshSegmentIdArrangedOffScreenExportsAsAnEmptySegment()
+    {
+        PutNote(0, 0, 1, 13);
+        PutNote(0, 1, 2, 25);
+        MusicData.SetArrangementSegmentIndex(2, 10, MusicData.GetSoftMaxSegmentIndex());
+
+        var data = ExportDataBuilder.Build();
+
+        Assert.Equal(2, MusicData.Segments.Count);
+        Assert.All(data.Segments[data.ChannelArrangements[2][10]].Words, w => Assert.Equal(0, w));
+        Assert.Contains(data.Segments[data.ChannelArrangements[2][0]].Words, w => w != 0);
+    }
+
+    [Fact]
     public void ProjectStatsCountDuplicateSegmentsInstrumentsAndNotes()
     {
         PutNote(0, 0, 0, 13);
