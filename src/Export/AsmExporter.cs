@@ -57,14 +57,17 @@ public static class AsmExporter
         }
         sb.AppendLine();
 
-        // The slides are scaled so that the importer's conversion (pitch -x / 4, volume x * 4)
-        // gives the editor's values back: pitch in 1/32 Paula periods and volume in steps, both a
-        // tick.
+        // The slides are scaled for the replay: pitch in 1/32 Paula periods and volume in steps,
+        // both a tick. The importer's conversion (pitch -x / 4, volume x * 4) gives the editor's
+        // pitch slide back, and its volume slide only for multiples of 4. Dividing by 4 truncates
+        // toward zero, so, as in BinaryExporter, slides of -3 to 3 are kept at -1 or 1.
         sb.AppendLine("instrument_data:");
         foreach (var entry in exportData.InstrumentEntries.OrderBy(e => e.ExportIndex))
         {
             var instrument = entry.Instrument;
-            sb.AppendLine($"\tdc.w 0,{instrument.Volume},{-instrument.PitchSlide * 4},{instrument.VolumeSlide / 4} ; {instrument.Name}");
+            int volumeSlide = instrument.VolumeSlide / 4;
+            if (volumeSlide == 0) volumeSlide = Math.Sign(instrument.VolumeSlide);
+            sb.AppendLine($"\tdc.w 0,{instrument.Volume},{-instrument.PitchSlide * 4},{volumeSlide} ; {instrument.Name}");
         }
         sb.AppendLine();
 
@@ -286,7 +289,7 @@ public static class AsmExporter
                 lea     $10(a6),a6
                 add.w   d6,d6
                 cmp.w   #16,d6
-                blo.s   .channel
+                blo.w   .channel
                 tst.w   d7
                 beq.s   .done
                 moveq   #1,d1                   ; let Paula see the DMA off for two lines

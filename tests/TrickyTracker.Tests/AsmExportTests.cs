@@ -61,10 +61,11 @@ public class AsmExportTests : SongTest
     }
 
     [Fact]
-    public void CodeFileDefinesOnlyTheUsedArchetypesAndEveryLabelItUses()
+    public void CodeFileDefinesOnlyTheUsedArchetypesAndEveryLabelItUsesAndSmallVolumeSlidesStay()
     {
         (InstrumentBank.GetInstrument(1).SecondaryWaveformType, InstrumentBank.GetInstrument(3).SecondaryWaveformType) = (WaveformType.Square, WaveformType.Noise);
         InstrumentBank.GetInstrument(1).GenerateWaveform();
+        InstrumentBank.GetInstrument(3).VolumeSlide = -3;
         PutNote(0, 0, 1, 13);
         PutNote(0, 1, 3, 20);
 
@@ -81,6 +82,7 @@ public class AsmExportTests : SongTest
             Assert.Matches($@"(?m)^{label}:", code);
         Assert.Matches(@"(?m)^tt_init:", code);
         Assert.Matches(@"(?m)^tt_play:", code);
+        Assert.Contains("\tdc.w 0,64,0,-1 ; Instrument 4", data);
     }
 
     [Fact]
