@@ -209,10 +209,9 @@ namespace TrickyTracker.Core
             // now, so the next row waits out only its own pacing.
             _playbackStartTime = Raylib.GetTime() - secondsElapsed;
 
-            // The effect clock starts at the backdated time as well. The first Update therefore
-            // runs every 20 ms tick "missed" since that time in one burst, which is about 99 ticks
-            // for the 396-frame example.
-            _lastEffectUpdateTime = _playbackStartTime;
+            // The effect clock starts now, not at the backdated time, so the first Update runs no
+            // burst of "missed" ticks and fresh notes start their slides from the beginning.
+            _lastEffectUpdateTime = _playbackStartTime + secondsElapsed;
 
             // Queue the current row, then start queued channels immediately
             QueueNotesForCurrentRow();
@@ -230,7 +229,9 @@ namespace TrickyTracker.Core
             _currentRowInSegment = 0;
             _playbackStartTime = 0.0;
             _frameCounter = 0;
-            _lastEffectUpdateTime = 0.0;
+            // The effect clock restarts at the current time, so the next Update runs no tick for
+            // the time before the stop. Before Initialize no tick runs, so 0 stands.
+            _lastEffectUpdateTime = _isInitialized ? Raylib.GetTime() : 0.0;
             for (int i = 0; i < 4; i++)
             {
                 _channelPendingStart[i] = false;

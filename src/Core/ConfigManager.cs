@@ -117,7 +117,7 @@ public static class ConfigManager
                 $"DefaultOctave={GetInt("DefaultOctave", DefaultOctave)}",
                 "",
                 "# Font scale for high-resolution displays (0.5..3.0, default 1.0)",
-                $"FontScale={GetFloat("FontScale", DefaultFontScale)}",
+                $"FontScale={GetFloat("FontScale", DefaultFontScale).ToString(CultureInfo.InvariantCulture)}",
                 "",
                 "# Wrapped scrolling - pressing up at row 0 goes to last row (and vice versa)",
                 "# Set to True to enable circular navigation within segments",

@@ -28,8 +28,8 @@ public struct NoteData
     public static NoteData Unpack(ushort packed)
     {
         int instrument = packed >> 8;
-        // NoteOff packs to 0xFF, so it unpacks as 255, not -1.
-        int note = packed & 0xFF;
+        // The low byte is read back signed, so NoteOff (packed as 0xFF) unpacks as -1 again.
+        int note = (sbyte)(packed & 0xFF);
         return new NoteData(instrument, note);
     }
 }

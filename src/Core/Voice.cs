@@ -54,9 +54,9 @@ public struct Voice
 
     public float Next()
     {
-        // The mask only wraps correctly when the sample length is a power of two; the wrap below
-        // subtracts once, so StepPerSample must stay under the length.
-        var index = (int)ReadCursor & (Pcm.Length - 1);
+        // The cursor is kept inside the sample by the wrap below, which subtracts once, so
+        // StepPerSample must stay under the length.
+        var index = (int)ReadCursor;
         // The voice widens the 8-bit sample data back to float once
         // per playback sample here.
         var sample = Pcm[index] / 128f * Volume;

@@ -235,8 +235,9 @@ public static class AsmExporter
                 rts
 
             ; Each channel takes its cell. The instrument word selects waveform, volume and
-            ; slides; a non-zero note word sets the period and restarts the Paula channel.
-            ; A note-off arrives as the silent instrument (volume 0); an empty cell is kept.
+            ; slides; a note whose period is not 0 sets it and restarts the Paula channel.
+            ; A note-off arrives as the silent instrument (volume 0); an empty cell, instrument
+            ; 0 with note 0's period 0, is kept.
             tt_trigger_row:
                 lea     channel_arrangements,a0
                 lea     tt_channels,a4
@@ -254,6 +255,9 @@ public static class AsmExporter
                 lea     segments,a1
                 move.w  0(a1,d1.w),d2           ; instrument word
                 move.w  2(a1,d1.w),d3           ; note word
+                add.w   d3,d3
+                lea     note_table,a3
+                move.w  0(a3,d3.w),d3           ; halved period
                 move.w  d2,d0
                 or.w    d3,d0
                 beq.s   .next
@@ -266,15 +270,12 @@ public static class AsmExporter
                 move.w  CH_VOLUME(a4),8(a6)
                 tst.w   d3
                 beq.s   .next
-                lea     note_table,a3
-                add.w   d3,d3
                 moveq   #0,d0
-                move.w  0(a3,d3.w),d0
+                move.w  d3,d0
                 lsl.l   #5,d0                   ; the halved period is Paula's
                 move.l  d0,CH_PERIOD(a4)
                 move.w  d6,$dff096              ; channel DMA off
-                lsr.l   #5,d0
-                move.w  d0,6(a6)                ; period
+                move.w  d3,6(a6)                ; period
                 moveq   #0,d1
                 move.w  d2,d1
                 moveq   #10,d0

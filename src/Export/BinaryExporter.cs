@@ -95,7 +95,7 @@ public static class BinaryExporter
     {
         // Instruments are written in ExportIndex order regardless of list order, so the replay
         // routine can index them directly.
-        foreach (var entry in exportData.InstrumentEntries.OrderBy(e => e.ExportIndex).Select(e => e.Instrument))
+        foreach (var (waveformIndex, entry) in exportData.InstrumentEntries.OrderBy(e => e.ExportIndex).Select(e => (e.ExportIndex, e.Instrument)))
         {
             // A null instrument still takes an 8-byte all-zero record so later indices keep their
             // offsets.
@@ -114,7 +114,8 @@ public static class BinaryExporter
 
                 volumeSlide = ClampToInt16(volumeSlide);
 
-                WriteUInt16BE(writer, 0); // Waveform index
+                // The generation data holds one waveform an instrument, in export order.
+                WriteUInt16BE(writer, (ushort)waveformIndex); // Waveform index
                 WriteUInt16BE(writer, (ushort)volume);
                 WriteInt16BE(writer, pitchSlide);
                 WriteInt16BE(writer, volumeSlide);

@@ -174,8 +174,9 @@ public static class ExportDataBuilder
                 }
                 else if (note.Note == 0)
                 {
+                    // The note word stays note 0's offset, whose period 0 sounds nothing, since
+                    // offset 0 belongs to the most-used note.
                     instrumentWord = 0;
-                    noteWord = 0;
                 }
 
                 int baseWordIndex = row * 2;
@@ -525,11 +526,11 @@ public static class ExportDataBuilder
                 for (int row = 0; row < 16; row++)
                 {
                     NoteData note = segment.Notes[row];
-                    // Here a note-off is not redirected to the silent instrument; only cells with
-                    // note 0 get instrument word 0.
+                    // As in the segment table, a note-off plays the silent instrument and cells
+                    // with note 0 get instrument word 0.
                     ushort instWord = note.Note == 0
                         ? (ushort)0
-                        : GetInstrumentOffsetWord(note.Instrument, instrumentRemap);
+                        : GetInstrumentOffsetWord(note.IsNoteOff ? SilentInstrumentId : note.Instrument, instrumentRemap);
                     ushort noteWord = GetNoteTableOffsetWord(note.Note, noteOffsets);
 
                     data[dataIndex++] = instWord;

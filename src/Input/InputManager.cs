@@ -105,9 +105,9 @@ public static class InputManager
 
         HandleUndoRedo(ctrl);
         // Shift+1..4 mutes channels 0..3, and plain 1..8 picks instruments 0..7. The shift test
-        // keeps one press from doing both.
+        // keeps one press from doing both, and the ctrl test leaves Ctrl+1..8 to the note edit.
         HandleMuteShortcuts(shift);
-        HandleInstrumentShortcuts(shift);
+        HandleInstrumentShortcuts(shift, ctrl);
         HandleOctaveShortcuts();
         HandlePlaybackShortcuts();
         HandleModeSwitching();
@@ -138,9 +138,9 @@ public static class InputManager
         if (Raylib.IsKeyPressed(KeyboardKey.Four)) AudioEngine.ToggleMute(3);
     }
 
-    private static void HandleInstrumentShortcuts(bool shift)
+    private static void HandleInstrumentShortcuts(bool shift, bool ctrl)
     {
-        if (shift) return;
+        if (shift || ctrl) return;
 
         if (Raylib.IsKeyPressed(KeyboardKey.One)) InstrumentEditor.CurrentInstrument = 0;
         if (Raylib.IsKeyPressed(KeyboardKey.Two)) InstrumentEditor.CurrentInstrument = 1;

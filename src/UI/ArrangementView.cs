@@ -219,7 +219,7 @@ public class ArrangementView : UIComponent
         if (ArrangementEditor.HasSelection)
         {
             string selectionInfo = $"[{ArrangementEditor.SelectionLength} rows selected]";
-            Vector2 selSize = Raylib.MeasureTextEx(UITheme.DefaultFont, selectionInfo, 15f, 1f);
+            Vector2 selSize = Raylib.MeasureTextEx(UITheme.DefaultFont, selectionInfo, UITheme.ScaleFont(15f), 1f);
             var selPos = new Vector2(
                 Bounds.X + Bounds.Width - selSize.X - 10,
                 Bounds.Y + 12);
@@ -308,10 +308,10 @@ public class ArrangementView : UIComponent
         for (int row = _scrollOffset; row < endRow; row++)
         {
             int drawIndex = row - _scrollOffset;  // Position in visible area
-            // groupIndex uses the absolute row number, so each group of four gets an extra 6
-            // pixels below it. HitTestRowNumber and DrawSelectionOutline use the same formula so
-            // clicks and outlines line up with the drawn rows.
-            int groupIndex = row / 4;  // Which group of 4
+            // groupIndex counts the group boundaries from the first visible row, so each group of
+            // four gets an extra 6 pixels below it. HitTestRowNumber and DrawSelectionOutline use
+            // the same formula so clicks and outlines line up with the drawn rows.
+            int groupIndex = row / 4 - _scrollOffset / 4;  // Which group of 4
 
             // Extra 6px gap after every 4th row creates visual grouping
             int y = startY + drawIndex * (int)CellHeight + groupIndex * 6;
@@ -358,8 +358,8 @@ public class ArrangementView : UIComponent
         int endRow = visibleEnd - scrollOffset;
 
         // Calculate group offsets
-        int startGroup = visibleStart / 4;
-        int endGroup = visibleEnd / 4;
+        int startGroup = visibleStart / 4 - scrollOffset / 4;
+        int endGroup = visibleEnd / 4 - scrollOffset / 4;
 
         // Y positions (adjust for scroll and groups)
         int topY = startY + startRow * (int)CellHeight + startGroup * 6;
@@ -839,7 +839,7 @@ public class ArrangementView : UIComponent
         for (int row = _scrollOffset; row < endRow; row++)
         {
             int drawIndex = row - _scrollOffset;
-            int groupIndex = row / 4;
+            int groupIndex = row / 4 - _scrollOffset / 4;
             // This must stay identical to the row Y formula in DrawArrangementGrid, including the
             // 6-pixel gap per group, or clicks would land on the wrong row.
             int rowY = startY + drawIndex * (int)CellHeight + groupIndex * 6;

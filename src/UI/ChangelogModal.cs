@@ -24,10 +24,10 @@ public class ChangelogModal : UIModal
 
         // Fixed size modal (not user-resizable)
         float modalWidth = 600f;
-        // Height grows 20 per line plus 260 for the footer and margins, capped at 700: 10 lines
-        // give 460 and 30 lines give 700. Lines beyond the cap are still drawn and can run past
-        // the bottom edge.
-        float modalHeight = Math.Min(700f, _lines.Length * LineHeight + 260f); // Extra space for footer text
+        // Height grows 30 per line, as each entry advances in Draw, plus 260 for the footer and
+        // margins, capped at 700: 10 lines give 560 and 15 lines give 700. Lines beyond the cap
+        // are still drawn and can run past the bottom edge.
+        float modalHeight = Math.Min(700f, _lines.Length * (LineHeight + 10) + 260f); // Extra space for footer text
 
         // Center the modal
         Bounds = new Rectangle(
@@ -166,8 +166,7 @@ public class ChangelogModal : UIModal
                     });
                 }
 
-                // Each entry advances 30 in total, while the height formula budgets 20 per line,
-                // so long changelogs overflow the cap sooner than it suggests.
+                // Each entry advances 30 in total, which the height formula budgets per line.
                 currentY += LineHeight + 10; // Extra spacing between entries
             }
         }

@@ -168,8 +168,11 @@ public class ConfigView : UIComponent
 
     private void OnCancelClicked()
     {
-        // Reset to saved configuration by reloading
+        // Reset to saved configuration by reloading, and toggle the window back if the
+        // Fullscreen box changed it.
+        bool fullscreen = ConfigManager.IsFullscreen();
         ConfigManager.Load();
+        if (ConfigManager.IsFullscreen() != fullscreen) UIManager.RequestFullscreenToggle();
         // Force UI to recalculate layouts with reverted settings
         UIManager.ForceLayoutRecalculation();
         UIManager.HideConfigView();

@@ -282,9 +282,8 @@ namespace TrickyTracker.UI
 
         private void NavigateDown()
         {
-            // On an empty list this yields -1; the Count checks elsewhere do not reject a negative
-            // index.
-            _selectedIndex = Math.Min(_items.Count - 1, _selectedIndex + 1);
+            // On an empty list the selection stays 0, as in the refresh above.
+            _selectedIndex = Math.Clamp(_selectedIndex + 1, 0, Math.Max(0, _items.Count - 1));
             EnsureSelectionVisible();
         }
 

@@ -185,9 +185,9 @@ namespace TrickyTracker.UI
 
         protected override void RecalculateBounds()
         {
-            // Centered modal: use standard 700x600 size for 1200x1024 window
-            int screenWidth = 1200;
-            int screenHeight = 1024;
+            // Centered modal: a standard 700x600 size on the current screen
+            int screenWidth = Raylib.GetScreenWidth();
+            int screenHeight = Raylib.GetScreenHeight();
             float modalWidth = 700;
             float modalHeight = 600;
 

@@ -31,10 +31,10 @@ namespace TrickyTracker.UI
 
         /// <summary>
         /// The width left over after the row number column, the time column, 20 px of padding and
-        /// three gaps is split evenly across the four channel columns.
+        /// the four gaps that follow the channel columns is split evenly across those columns.
         /// </summary>
         private float ColumnWidth => (Bounds.Width - RowNumberWidth - TimeColumnWidth - 20 -
-                                      ColumnSpacing * 3) / 4;
+                                      ColumnSpacing * 4) / 4;
 
         /// <summary>
         /// Turns a click into a cursor position. Each arrangement position fills a block of 16 rows
@@ -53,10 +53,11 @@ namespace TrickyTracker.UI
             if (mousePos.Y < Bounds.Y + HeaderHeight)
                 return;
 
-            // The grid draws rows from HeaderHeight with no added offset, while this click math
-            // adds 10. Any change to either origin has to keep clicks and rows matching.
+            // The grid draws rows from HeaderHeight, each highlighted from 2 px above its top.
+            // Half a row less 2 here cancels the half row added below, so at any font scale a
+            // click lands on the highlighted row under it.
             float startX = Bounds.X + 10;
-            float startY = Bounds.Y + HeaderHeight + 10;
+            float startY = Bounds.Y + HeaderHeight + RowHeight / 2 - 2;
 
             // Calculate which row was clicked
             int clickedGlobalRow = (int)((mousePos.Y + _scrollOffsetPixels - startY + RowHeight / 2) / RowHeight);
@@ -276,7 +277,7 @@ namespace TrickyTracker.UI
                 Raylib.DrawCircleLines((int)indPos.X, (int)indPos.Y, indicatorRadius, UITheme.BorderColor);
 
                 string numberText = segIndex.ToString();
-                Vector2 numSize = Raylib.MeasureTextEx(UITheme.DefaultFont, numberText, 14, 1);
+                Vector2 numSize = Raylib.MeasureTextEx(UITheme.DefaultFont, numberText, UITheme.ScaleFont(15), 1);
                 Vector2 numPos = new Vector2(indPos.X - numSize.X / 2, indPos.Y - numSize.Y / 2);
 
                 Raylib.DrawTextEx(UITheme.DefaultFont, numberText, numPos,

@@ -136,6 +136,18 @@ public class UIComponent
             }
         }
         
+        // keep track of tooltips
+        if (TooltipText != null && !string.IsNullOrWhiteSpace(TooltipText))
+        {
+            var mp = Raylib.GetMousePosition();
+            if (Raylib.CheckCollisionPointRec(mp, WorldBounds))
+            {
+                // Each frame the last hovered component with a tooltip wins, so a child updated
+                // after its parent takes over.
+                UIManager.CurrentHover = this;
+            }
+        }
+
         // Update children
         if (_children != null)
         {
@@ -147,18 +159,6 @@ public class UIComponent
                 {
                     child.Update();
                 }
-            }
-        }
-
-        // keep track of tooltips
-        if (TooltipText != null && !string.IsNullOrWhiteSpace(TooltipText))
-        {
-            var mp = Raylib.GetMousePosition();
-            if (Raylib.CheckCollisionPointRec(mp, WorldBounds))
-            {
-                // Each frame the last hovered component with a tooltip wins, so a child updated
-                // after its parent takes over.
-                UIManager.CurrentHover = this;
             }
         }
     }
@@ -175,7 +175,8 @@ public class UIComponent
     
     protected virtual void OnDoubleClick()
     {
-        // Default: do nothing - override to handle double-clicks
+        // Default: a second click - override to handle double-clicks
+        OnClick();
     }
     
     /// <summary>

@@ -291,6 +291,9 @@ namespace TrickyTracker.UI
             _isFileBrowserActive = true;
             _isInfoViewActive = false;
             _isConfigViewActive = false;
+            _isExportPanelActive = false;
+            // The keyboard comes back under the browser, and the container takes its height.
+            RecalculateLayout();
             // The browser is created again on every call, so it starts from the remembered folder
             // each time it opens.
             _arrangementContainer.RemoveAllChildren();
@@ -365,6 +368,8 @@ namespace TrickyTracker.UI
 
             var bounds = _arrangementContainer.Bounds;
             _infoView.UpdateLayout(bounds);
+
+            RecalculateLayout();
 
             // Stats are recalculated only when marked dirty; otherwise the cached result is shown
             // again.
@@ -680,17 +685,17 @@ namespace TrickyTracker.UI
             CurrentHover = null;
             _blockMouseInputThisFrame = false;
 
-            // An open modal takes all input: nothing else updates, not even a resize relayout,
-            // until it closes.
+            // A resize is laid out at once, even under an open modal.
+            if (Raylib.IsWindowResized())
+            {
+                RecalculateLayout();
+            }
+
+            // An open modal takes all input: nothing else updates until it closes.
             if (_activeModal != null && _activeModal.IsVisible)
             {
                 _activeModal.Update();
                 return;
-            }
-
-            if (Raylib.IsWindowResized())
-            {
-                RecalculateLayout();
             }
 
             _rootComponent.Update();

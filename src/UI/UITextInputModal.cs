@@ -60,8 +60,7 @@ public class UITextInputModal : UIModal
             "Cancel",
             () =>
             {
-                // The Cancel button only hides the dialog and does not restore the previous focus,
-                // unlike OnCancel.
+                CurrentFocus = _previousFocus;
                 Hide();
             }
         );
@@ -185,12 +184,18 @@ public class UITextInputModal : UIModal
 
         Raylib.DrawTextEx(
             UITheme.DefaultFont,
-            displayText + (showCursor ? "_" : ""),
+            displayText,
             new Vector2(inputRect.X + 8, inputRect.Y + 8),
             15,
             1,
             UITheme.TextPrimary
         );
+        // The underscore stands after the text left of the cursor, where typing inserts.
+        if (showCursor)
+        {
+            float cursorX = Raylib.MeasureTextEx(UITheme.DefaultFont, _text[.._cursorPosition], 15, 1).X;
+            Raylib.DrawTextEx(UITheme.DefaultFont, "_", new Vector2(inputRect.X + 8 + cursorX, inputRect.Y + 8), 15, 1, UITheme.TextPrimary);
+        }
     }
 
     protected override void RecalculateBounds()

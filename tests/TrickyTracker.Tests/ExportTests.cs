@@ -25,9 +25,29 @@ public class ExportTests : SongTest
         Assert.Equal(instruments + data.InstrumentEntries.Count * 8, generation);
         Assert.Equal(generation + data.GenerationEntries.Count * 8, binary.Length);
         Assert.Equal(data.InstrumentEntries.Count - 1, BinaryPrimitives.ReadUInt16BigEndian(binary.AsSpan(20)));
+        var waveforms = Enumerable.Range(0, data.InstrumentEntries.Count).Select(i => (int)BinaryPrimitives.ReadUInt16BigEndian(binary.AsSpan(instruments + i * 8)));
+        Assert.Equal(new[] { 0, 1 }, waveforms);
         var periods = Enumerable.Range(0, data.NoteEntries.Count).Select(i => (int)BinaryPrimitives.ReadUInt16BigEndian(binary.AsSpan(notes + i * 2)));
         Assert.Equal(data.NoteEntries.Select(n => n.Period / 2), periods);
         Assert.Contains(428, periods);
+    }
+
+    [Fact]
+    public void SegmentTableAndUnfoldedDataEncodeEmptyCellsAndNoteOffsAlike()
+    {
+        for (int row = 0; row < 15; row++) PutNote(0, row, 1, 13);
+        PutNote(0, 15, 2, NoteData.NoteOff);
+        for (int row = 0; row < 8; row++) PutNote(1, row, 1, 13);
+        MusicData.SetArrangementSegmentIndex(1, 0, 1);
+
+        var data = ExportDataBuilder.Build();
+        var unfolded = ExportDataBuilder.BuildUnfoldedChannelData(data.NoteOffsetMap, data.InstrumentRemapTable);
+
+        for (int channel = 0; channel < 4; channel++)
+            for (int position = 0; position < MusicData.ArrangementLength; position++)
+                Assert.Equal(data.Segments[data.ChannelArrangements[channel][position]].Words, unfolded[channel][(position * 32)..((position + 1) * 32)]);
+        Assert.Equal(13, data.NoteEntries[0].NoteId);
+        Assert.Equal(0, data.NoteEntries[data.Segments[data.ChannelArrangements[1][0]].Words[2 * 8 + 1]].Period);
     }
 
     [Fact]

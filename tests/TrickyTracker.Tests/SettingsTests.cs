@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using TrickyTracker.Core;
@@ -24,7 +25,9 @@ public class SettingsTests : SongTest
         ConfigManager.SetCycleSegmentIds(false);
         ConfigManager.SetAutoCheckForUpdates(false);
         ConfigManager.SetInt("DefaultOctave", 4);
+        CultureInfo.CurrentCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = "," } };
         ConfigManager.Save();
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         ConfigManager.SetString("LastFile", "");
         ConfigManager.SetFloat("FontScale", 1f);
         ConfigManager.SetWrappedScrolling(false);
