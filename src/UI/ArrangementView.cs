@@ -260,7 +260,7 @@ public class ArrangementView : UIComponent
         Raylib.DrawRectangleRoundedLines(btnRect, 0.3f, 4, UITheme.BorderColor);
 
         const string btnText = "Add Row";
-        Vector2 textSize = Raylib.MeasureTextEx(UITheme.DefaultFont, btnText, 16f, 1f);
+        Vector2 textSize = Raylib.MeasureTextEx(UITheme.DefaultFont, btnText, UITheme.ScaleFont(16f), 1f);
         var textPos = new Vector2(
             x + (btnWidth - textSize.X) * 0.5f,
             y + (btnHeight - textSize.Y) * 0.5f);
@@ -526,7 +526,7 @@ public class ArrangementView : UIComponent
         }
 
         string text = $"{segmentIndex:D2}";
-        Vector2 textSize = Raylib.MeasureTextEx(UITheme.DefaultFont, text, 17f, 1f);
+        Vector2 textSize = Raylib.MeasureTextEx(UITheme.DefaultFont, text, UITheme.ScaleFont(17f), 1f);
         var textPos = new Vector2(
             x + ((int)CellWidth - textSize.X) / 2f,
             y + 3
@@ -697,7 +697,7 @@ public class ArrangementView : UIComponent
             else
             {
                 // Draw text
-                Vector2 textSize = Raylib.MeasureTextEx(UITheme.DefaultFont, label, 14f, 1f);
+                Vector2 textSize = Raylib.MeasureTextEx(UITheme.DefaultFont, label, UITheme.ScaleFont(14f), 1f);
                 var textPos = new Vector2(
                     btnX + (width - textSize.X) * 0.5f,
                     y + 1 + (btnHeight - textSize.Y) * 0.5f
@@ -727,7 +727,7 @@ public class ArrangementView : UIComponent
 
         // Draw "Pacing" label centered above the table
         string pacingLabel = "Pacing";
-        Vector2 labelSize = Raylib.MeasureTextEx(UITheme.DefaultFont, pacingLabel, 20f, 1f);
+        Vector2 labelSize = Raylib.MeasureTextEx(UITheme.DefaultFont, pacingLabel, UITheme.ScaleFont(20f), 1f);
         var labelPos = new Vector2(
             centerX + (gridWidth - labelSize.X) / 2,
             startY - 25
@@ -756,7 +756,7 @@ public class ArrangementView : UIComponent
 
                 // Draw value
                 string hexValue = MusicData.PacingTable[index].ToString();
-                Vector2 textSize = Raylib.MeasureTextEx(UITheme.DefaultFont, hexValue, 15f, 1f);
+                Vector2 textSize = Raylib.MeasureTextEx(UITheme.DefaultFont, hexValue, UITheme.ScaleFont(15f), 1f);
                 var textPos = new Vector2(
                     x + (30 - textSize.X) / 2,
                     y + 3
