@@ -60,8 +60,7 @@ public class UITextInputModal : UIModal
             "Cancel",
             () =>
             {
-                CurrentFocus = _previousFocus;
-                Hide();
+                OnCancel();
             }
         );
         AddChild(_cancelButton);
