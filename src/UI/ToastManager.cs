@@ -13,8 +13,8 @@ namespace TrickyTracker.UI
         /// When set, toasts are created non-persistent and expire after ToastDuration; when clear,
         /// they stay until dismissed with a right-click.
         /// </summary>
-        private bool transcient = false;
-        private bool centered = false;
+        private bool _transient = false;
+        private bool _centered = false;
         public enum Severity
         {
             Notice,
@@ -63,7 +63,7 @@ namespace TrickyTracker.UI
                 Id = id,
                 Message = message,
                 Level = level,
-                IsPersistent = !transcient,
+                IsPersistent = !_transient,
                 TimeRemaining = ToastDuration
             });
         }
@@ -87,20 +87,20 @@ namespace TrickyTracker.UI
             }
 
             // Handle clicks for persistent toasts
-            if (!transcient)
+            if (!_transient)
             {
                 if (Raylib.IsMouseButtonPressed(MouseButton.Left) || Raylib.IsMouseButtonPressed(MouseButton.Right))
                 {
                     var mousePos = Raylib.GetMousePosition();
                     // Left wins when both buttons go down in the same frame.
                     var button = Raylib.IsMouseButtonPressed(MouseButton.Left) ? MouseButton.Left : MouseButton.Right;
-                    int actualX = (int)(centered ? Bounds.Position.X - (ToastWidth / 2) : Bounds.Position.X);
+                    int actualX = (int)(_centered ? Bounds.Position.X - (ToastWidth / 2) : Bounds.Position.X);
                     // The filter and the start offset must match Draw exactly, or clicks would
                     // land on a different toast than the one drawn there. The stack grows upward
                     // from the anchor: with three toasts, the first sits 2 * 50 = 100 pixels above
                     // it.
-                    var toastsToDraw = _toasts.Where(t => t.IsPersistent != transcient).ToList();
-                    float startY = Bounds.Position.Y - (toastsToDraw.Count - 1) * (ToastHeight + 10);
+                    var toastsToDraw = _toasts.Where(t => t.IsPersistent != _transient).ToList();
+                    float startY = Bounds.Position.Y - (toastsToDraw.Count - 1) * (ToastHeight + ToastPadding);
                     
                     HandlePersistentToastClicks(mousePos, button, toastsToDraw, actualX, startY);
                 }
@@ -130,8 +130,8 @@ namespace TrickyTracker.UI
                     }
                     return;
                 }
-                // The 10-pixel gap must match the step in Draw.
-                currentY += ToastHeight + 10;
+                // The ToastPadding gap must match the step in Draw.
+                currentY += ToastHeight + ToastPadding;
             }
         }
 
@@ -139,17 +139,17 @@ namespace TrickyTracker.UI
         {
             // Draws only toasts whose persistence matches the current mode, so any left from the
             // other mode stay hidden but are kept.
-            var toastsToDraw = _toasts.Where(t => t.IsPersistent != transcient).ToList();
+            var toastsToDraw = _toasts.Where(t => t.IsPersistent != _transient).ToList();
 
             if (toastsToDraw.Count == 0)
                 return;
             
-            int actualX = (int)(centered ? Bounds.Position.X - (ToastWidth / 2) : Bounds.Position.X);
+            int actualX = (int)(_centered ? Bounds.Position.X - (ToastWidth / 2) : Bounds.Position.X);
             float startY = Bounds.Position.Y;
             // Transient stacks grow downward from the anchor, persistent stacks grow upward so the
             // newest toast sits at the anchor.
-            if (!transcient)
-                startY -= (toastsToDraw.Count - 1) * (ToastHeight + 10);
+            if (!_transient)
+                startY -= (toastsToDraw.Count - 1) * (ToastHeight + ToastPadding);
 
             foreach (var t in toastsToDraw)
             {
@@ -187,7 +187,7 @@ namespace TrickyTracker.UI
                 }
                 Raylib.DrawRectangleRoundedLines(new Rectangle(actualX, startY, ToastWidth, ToastHeight), 0.1f, 10, borderColor);
 
-                startY += ToastHeight + 10;
+                startY += ToastHeight + ToastPadding;
             }
         }
 
@@ -196,14 +196,14 @@ namespace TrickyTracker.UI
             _toasts.Clear();
         }
 
-        internal void setTranscient(bool value)
+        internal void SetTransient(bool value)
         {
-            transcient = value;
+            _transient = value;
         }
 
-        internal void setCentered(bool value)
+        internal void SetCentered(bool value)
         {
-            centered = value;
+            _centered = value;
         }
     }
 }

@@ -103,14 +103,14 @@ namespace TrickyTracker.UI
             _statusBar = new StatusBar();
             _rootComponent.AddChild(_statusBar);
 
-            _topCenterToastManager.setTranscient(true);
-            _topCenterToastManager.setCentered(true);
+            _topCenterToastManager.SetTransient(true);
+            _topCenterToastManager.SetCentered(true);
             // These positions are only initial; RecalculateLayout replaces both anchors from the
             // real screen size.
             _ = _rootComponent.AddChild(_topCenterToastManager).At(ConfigManager.GetWindowWidth() / 2, 50);
 
-            _bottomLeftToastManager.setTranscient(false);
-            _bottomLeftToastManager.setCentered(true);
+            _bottomLeftToastManager.SetTransient(false);
+            _bottomLeftToastManager.SetCentered(true);
             _ = _rootComponent.AddChild(_bottomLeftToastManager).At(ConfigManager.GetWindowWidth() / 2, ConfigManager.GetWindowHeight() - 160);
 
             ForceLayoutRecalculation();
