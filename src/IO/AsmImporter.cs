@@ -61,7 +61,7 @@ public static partial class AsmImporter
             }
 
             // Parse segments
-            List<List<(int noteIndex, int instrumentIndex)>> segments = ParseSegments(lines);
+            List<List<(int instrumentIndex, int noteIndex)>> segments = ParseSegments(lines);
             if (segments.Count == 0)
             {
                 UIManager.Toast("No segments found in assembly file", ToastManager.Severity.Notice);
@@ -188,7 +188,7 @@ public static partial class AsmImporter
     /// Parses segment data.
     /// Format: dc.w $0000,$3B10,$0000,$3010 (pairs of words)
     /// </summary>
-    private static List<List<(int noteIndex, int instrumentIndex)>> ParseSegments(string[] lines)
+    private static List<List<(int instrumentIndex, int noteIndex)>> ParseSegments(string[] lines)
     {
         List<List<(int, int)>> segments = new();
         bool inSegments = false;
@@ -222,10 +222,10 @@ public static partial class AsmImporter
                     currentSegment = new();
                     for (int j = 0; j < currentDcWords.Count; j += 2)
                     {
-                        int noteIdx = currentDcWords[j];
-                        // An odd word count pairs the last note with instrument 0.
-                        int instrIdx = j + 1 < currentDcWords.Count ? currentDcWords[j + 1] : 0;
-                        currentSegment.Add((noteIdx, instrIdx));
+                        int instrIdx = currentDcWords[j];
+                        // An odd word count pairs the last instrument with note 0.
+                        int noteIdx = j + 1 < currentDcWords.Count ? currentDcWords[j + 1] : 0;
+                        currentSegment.Add((instrIdx, noteIdx));
                     }
                     segments.Add(currentSegment);
                 }
@@ -255,9 +255,9 @@ public static partial class AsmImporter
             currentSegment = new();
             for (int j = 0; j < currentDcWords.Count; j += 2)
             {
-                int noteIdx = currentDcWords[j];
-                int instrIdx = j + 1 < currentDcWords.Count ? currentDcWords[j + 1] : 0;
-                currentSegment.Add((noteIdx, instrIdx));
+                int instrIdx = currentDcWords[j];
+                int noteIdx = j + 1 < currentDcWords.Count ? currentDcWords[j + 1] : 0;
+                currentSegment.Add((instrIdx, noteIdx));
             }
             segments.Add(currentSegment);
         }
@@ -471,7 +471,7 @@ public static partial class AsmImporter
     private static void ApplyImportedData(
         string projectName,
         List<(int period, string noteName)> noteTable,
-        List<List<(int noteIndex, int instrumentIndex)>> segments,
+        List<List<(int instrumentIndex, int noteIndex)>> segments,
         List<List<int>> channelArrangements,
         List<InstrumentParseData> instruments,
         List<GenerationParseData> generationData)
@@ -481,7 +481,7 @@ public static partial class AsmImporter
         MusicData.CurrentProjectName = projectName;
 
         // Apply instrument data for each imported instrument (up to 8)
-        for (int i = 0; i < instruments.Count && i < 8; i++)
+        for (int i = 0; i < instruments.Count && i < InstrumentModel.MaxInstruments; i++)
         {
             InstrumentModel inst = InstrumentBank.GetInstrument(i);
 
@@ -508,7 +508,7 @@ public static partial class AsmImporter
             inst.GenerateWaveform();
         }
 
-        // Apply segments - convert Amiga periods to MIDI notes
+        // Apply segments - convert Amiga periods to notes
         // First, create enough segments
         while (MusicData.Segments.Count < segments.Count)
             MusicData.Segments.Add(new());
@@ -516,29 +516,28 @@ public static partial class AsmImporter
         // Apply segment data (notes and instruments)
         for (int segIdx = 0; segIdx < segments.Count; segIdx++)
         {
-            List<(int noteIndex, int instrumentIndex)> asmSegment = segments[segIdx];
+            List<(int instrumentIndex, int noteIndex)> asmSegment = segments[segIdx];
             Segment trickySegment = MusicData.Segments[segIdx];
 
             // Only the first 16 steps of each segment are used; the rest are dropped.
-            for (int noteIdx = 0; noteIdx < asmSegment.Count && noteIdx < 16; noteIdx++)
+            for (int row = 0; row < asmSegment.Count && row < MusicData.RowsPerSegment; row++)
             {
-                (int instrumentIndex, int noteIndex) = asmSegment[noteIdx];
-                int amigaInstr = instrumentIndex;
+                (int instrumentIndex, int noteIndex) = asmSegment[row];
 
-                // Convert Amiga note period to MIDI note
-                int midiNote = 0;
+                // Convert Amiga note period to a note of the period table
+                int note = 0;
                 // A note index outside the table becomes note 0.
                 if (noteIndex >= 0 && noteIndex < noteTable.Count)
                 {
                     int period = noteTable[noteIndex].period;
-                    midiNote = PeriodToMidiNote(period);
+                    note = PeriodToNote(period);
                 }
 
                 // Set note and instrument
-                trickySegment.Notes[noteIdx] = new()
+                trickySegment.Notes[row] = new()
                 {
-                    Note = midiNote,
-                    Instrument = amigaInstr
+                    Note = note,
+                    Instrument = instrumentIndex
                 };
             }
         }
@@ -576,10 +575,10 @@ public static partial class AsmImporter
     }
 
     /// <summary>
-    /// Converts Amiga period to MIDI note number.
-    /// Finds the closest match in MusicData.AmigaPeriods table.
+    /// Converts Amiga period to a note: its index in the MusicData.AmigaPeriods table, or the
+    /// closest match.
     /// </summary>
-    private static int PeriodToMidiNote(int period)
+    private static int PeriodToNote(int period)
     {
         // Period 0 is treated as a rest and maps to note 0.
         if (period == 0)
