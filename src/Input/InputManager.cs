@@ -264,14 +264,14 @@ public static class InputManager
         bool ctrl = Raylib.IsKeyDown(KeyboardKey.LeftControl) || Raylib.IsKeyDown(KeyboardKey.RightControl);
         // Only left shift selects paste-to-new. The transpose and Tab checks below also accept
         // right shift.
-        bool shift = Raylib.IsKeyDown(KeyboardKey.LeftShift);
+        bool leftShift = Raylib.IsKeyDown(KeyboardKey.LeftShift);
 
         // Clipboard and Ctrl+digit actions return at once, so the same press cannot also move the
         // cursor or enter a note.
         if (ctrl && Raylib.IsKeyPressed(KeyboardKey.C)) { SegmentEditor.CopySegment(); return; }
         if (ctrl && (Raylib.IsKeyPressed(KeyboardKey.V) || Raylib.IsKeyPressed(KeyboardKey.P)))
         {
-            if (shift) SegmentEditor.PasteSegmentToNew();
+            if (leftShift) SegmentEditor.PasteSegmentToNew();
             else SegmentEditor.PasteSegment();
             return;
         }
@@ -293,19 +293,19 @@ public static class InputManager
             if (inst.HasValue) { SegmentEditor.ChangeNoteInstrument(inst.Value); return; }
         }
 
-        bool shift2 = Raylib.IsKeyDown(KeyboardKey.LeftShift) || Raylib.IsKeyDown(KeyboardKey.RightShift);
+        bool shift = Raylib.IsKeyDown(KeyboardKey.LeftShift) || Raylib.IsKeyDown(KeyboardKey.RightShift);
 
         // F8 and F9 transpose. With shift they act on the whole segment, otherwise by one
         // semitone. The method then returns, so cursor keys are ignored that frame.
         if (IsFKeyPressed(8))
         {
-            if (shift2) SegmentEditor.TransposeSegmentDown();
+            if (shift) SegmentEditor.TransposeSegmentDown();
             else SegmentEditor.TransposeSemitoneDown();
             return;
         }
         else if (IsFKeyPressed(9))
         {
-            if (shift2) SegmentEditor.TransposeSegmentUp();
+            if (shift) SegmentEditor.TransposeSegmentUp();
             else SegmentEditor.TransposeSemitoneUp();
             return;
         }
@@ -319,7 +319,7 @@ public static class InputManager
 
         if (Raylib.IsKeyPressed(KeyboardKey.Tab))
         {
-            if (shift2) SegmentEditor.MoveCursor(0, -1);
+            if (shift) SegmentEditor.MoveCursor(0, -1);
             else SegmentEditor.MoveCursor(0, 1);
         }
 
@@ -366,7 +366,7 @@ public static class InputManager
     private static void HandleArrangementEditInput(float deltaTime)
     {
         bool shift = Raylib.IsKeyDown(KeyboardKey.LeftShift) || Raylib.IsKeyDown(KeyboardKey.RightShift);
-        bool ctrl2 = Raylib.IsKeyDown(KeyboardKey.LeftControl) || Raylib.IsKeyDown(KeyboardKey.RightControl);
+        bool ctrl = Raylib.IsKeyDown(KeyboardKey.LeftControl) || Raylib.IsKeyDown(KeyboardKey.RightControl);
 
         // Tab leaves arrangement editing right away and skips the rest of this frame's arrangement
         // input.
@@ -376,7 +376,7 @@ public static class InputManager
             return;
         }
 
-        // Shift is passed with each move, presumably to extend a selection.
+        // Shift is passed with each move to extend the selection.
         if (_upRepeater.Update(deltaTime)) ArrangementEditor.MoveCursor(-1, 0, shift);
         if (_downRepeater.Update(deltaTime)) ArrangementEditor.MoveCursor(1, 0, shift);
         if (_leftRepeater.Update(deltaTime)) ArrangementEditor.MoveCursor(0, -1, shift);
@@ -386,21 +386,21 @@ public static class InputManager
         if (Raylib.IsKeyPressed(KeyboardKey.PageUp)) ArrangementEditor.AdjustSegmentIndex(1);
         if (Raylib.IsKeyPressed(KeyboardKey.PageDown)) ArrangementEditor.AdjustSegmentIndex(-1);
 
-        if (ctrl2 && Raylib.IsKeyPressed(KeyboardKey.C)) ArrangementEditor.CopyBlock();
-        if (ctrl2 && Raylib.IsKeyPressed(KeyboardKey.V)) ArrangementEditor.PasteBlock();
+        if (ctrl && Raylib.IsKeyPressed(KeyboardKey.C)) ArrangementEditor.CopyBlock();
+        if (ctrl && Raylib.IsKeyPressed(KeyboardKey.V)) ArrangementEditor.PasteBlock();
 
         // Without Ctrl, Delete clears the selected rows. Ctrl+Delete removes the current row, so
         // the two never both happen.
-        if (!ctrl2)
+        if (!ctrl)
         {
             if (Raylib.IsKeyPressed(KeyboardKey.Delete) || Raylib.IsKeyPressed(KeyboardKey.Backspace))
                 ArrangementEditor.ClearSelectedRows();
         }
 
-        if (ctrl2 && Raylib.IsKeyPressed(KeyboardKey.Insert))
+        if (ctrl && Raylib.IsKeyPressed(KeyboardKey.Insert))
             ArrangementEditor.InsertRow(ArrangementEditor.CurrentPosition);
 
-        if (ctrl2 && Raylib.IsKeyPressed(KeyboardKey.Delete))
+        if (ctrl && Raylib.IsKeyPressed(KeyboardKey.Delete))
             ArrangementEditor.DeleteRow(ArrangementEditor.CurrentPosition);
     }
 
