@@ -24,13 +24,13 @@ namespace TrickyTracker.Core
         /// Indexed [channel, instrument], which is 4 x 8 Sounds that all come from the shared
         /// per-instrument WAV bytes in _instrumentWavCache.
         /// </summary>
-        private static readonly Sound[,] _channelSounds = new Sound[4, 8];
+        private static readonly Sound[,] _channelSounds = new Sound[4, InstrumentModel.MaxInstruments];
         /// <summary>
         /// -1 means no voice. Effect updates, volume changes and queued starts all skip a channel
         /// holding -1.
         /// </summary>
         private static readonly int[] _channelActiveInstrument = new int[4];
-        private static readonly byte[][] _instrumentWavCache = new byte[8][];
+        private static readonly byte[][] _instrumentWavCache = new byte[InstrumentModel.MaxInstruments][];
         private static readonly int[] _channelVolumes = new int[4];
         private static readonly float[] _channelPitchMultipliers = new float[4];
         private static readonly float[] _channelBasePitch = new float[4];
@@ -96,7 +96,7 @@ namespace TrickyTracker.Core
             // Load sounds for all instruments on all channels
             for (int channel = 0; channel < 4; channel++)
             {
-                for (int instrument = 0; instrument < 8; instrument++)
+                for (int instrument = 0; instrument < InstrumentModel.MaxInstruments; instrument++)
                 {
                     byte[] wavData = _instrumentWavCache[instrument];
                     Wave wave = Raylib.LoadWaveFromMemory(".wav", wavData);
@@ -126,7 +126,7 @@ namespace TrickyTracker.Core
             // Stop and unload all sounds
             for (int channel = 0; channel < 4; channel++)
             {
-                for (int instrument = 0; instrument < 8; instrument++)
+                for (int instrument = 0; instrument < InstrumentModel.MaxInstruments; instrument++)
                 {
                     try
                     {
@@ -173,8 +173,8 @@ namespace TrickyTracker.Core
 
         /// <summary>
         /// Seeks to a position that is clamped into range, and rebuilds the frame count so that
-        /// later rows keep their normal timing. For example, with pacing 6 on every row and a
-        /// 64-row segment, position 1 row 2 gives 384 + 12 = 396 frames, which is 7.92 s.
+        /// later rows keep their normal timing. For example, with pacing 6 on every row of the
+        /// 16-row segments, position 1 row 2 gives 96 + 12 = 108 frames, which is 2.16 s.
         /// </summary>
         public static void PlayFrom(int arrangementPosition, int rowInSegment)
         {
@@ -204,7 +204,7 @@ namespace TrickyTracker.Core
 
             // Calculate start time so playback timing is in sync
             // frameCounter / 50 = seconds since start
-            double secondsElapsed = (double)frames / 50.0;
+            double secondsElapsed = frames / 50.0;
             // Backdating the start makes UpdatePlayback's target frame equal _frameCounter right
             // now, so the next row waits out only its own pacing.
             _playbackStartTime = Raylib.GetTime() - secondsElapsed;
@@ -235,7 +235,7 @@ namespace TrickyTracker.Core
             for (int i = 0; i < 4; i++)
             {
                 _channelPendingStart[i] = false;
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < InstrumentModel.MaxInstruments; j++)
                 {
                     try
                     {
@@ -299,23 +299,23 @@ namespace TrickyTracker.Core
             {
                 float previewVolumeSlide = _previewVolumeSlide / VolumeSlideDivisor;
                 _previewVolumeAccum += previewVolumeSlide;
-                int oldPreviewVolume = (int)Math.Truncate(_previewVolumeAccum);
-                if (oldPreviewVolume != 0)
+                int previewVolumeStep = (int)Math.Truncate(_previewVolumeAccum);
+                if (previewVolumeStep != 0)
                 {
                     // Converts the 0-1 sound volume back to the 0-64 scale. For example, 0.25 /
                     // 0.25 * 64 = 64, then the whole step is applied, then the value is converted
                     // back with the same headroom.
                     float previewVolume = _previewVolume / ChannelMixHeadroom * 64.0f;
-                    if (oldPreviewVolume > 0)
+                    if (previewVolumeStep > 0)
                     {
-                        previewVolume = Math.Min(MaxVolume, previewVolume + oldPreviewVolume);
+                        previewVolume = Math.Min(MaxVolume, previewVolume + previewVolumeStep);
                     }
                     else
                     {
-                        previewVolume = Math.Max(0, previewVolume - (-oldPreviewVolume));
+                        previewVolume = Math.Max(0, previewVolume - (-previewVolumeStep));
                     }
-                    _previewVolume = (float)previewVolume / 64.0f * ChannelMixHeadroom;
-                    _previewVolumeAccum -= oldPreviewVolume;
+                    _previewVolume = previewVolume / 64.0f * ChannelMixHeadroom;
+                    _previewVolumeAccum -= previewVolumeStep;
                 }
                 Raylib.SetSoundVolume(_previewSound, Math.Clamp(_previewVolume, 0.0f, 1.0f));
             }
@@ -326,21 +326,21 @@ namespace TrickyTracker.Core
                 // same divisor as the tracker body
                 float pitchSlideDelta = _previewPitchSlide / VolumeSlideDivisor;
                 _previewPitchAccum += pitchSlideDelta;
-                int oldPitch = (int)Math.Truncate(_previewPitchAccum);
-                if (oldPitch != 0)
+                int previewPitchStep = (int)Math.Truncate(_previewPitchAccum);
+                if (previewPitchStep != 0)
                 {
                     // Turns the multiplier back into a period (1712 / (mult / 0.5)), subtracts the
                     // slide, and converts back. A positive slide shortens the period and raises
                     // the pitch. At mult 1.0 the period is 856, and a step of 1 gives 1712 / 855 *
                     // 0.5, about 1.00117.
                     float previewPitchPeriod =
-                        AmigaReferencePeriod / (_previewPitchMultiplier / AmigaOctaveAdjust) - (float)oldPitch;
+                        AmigaReferencePeriod / (_previewPitchMultiplier / AmigaOctaveAdjust) - previewPitchStep;
                     // Clamp to valid Amiga range
                     if (previewPitchPeriod > 0)
                     {
                         _previewPitchMultiplier = AmigaReferencePeriod / previewPitchPeriod * AmigaOctaveAdjust;
                     }
-                    _previewPitchAccum -= oldPitch;
+                    _previewPitchAccum -= previewPitchStep;
                     try
                     {
                         Raylib.SetSoundPitch(
@@ -377,16 +377,16 @@ namespace TrickyTracker.Core
             // One tick every 4 frames: FT2 applies volume slide on tick 0, 4, 8...
             float volSlideTickValue = _channelVolumeSlides[channel] / VolumeSlideDivisor;
             _channelVolumeAccum[channel] += volSlideTickValue;
-            int oldVolume = (int)Math.Truncate(_channelVolumeAccum[channel]);
-            if (oldVolume == 0) return;
+            int volumeStep = (int)Math.Truncate(_channelVolumeAccum[channel]);
+            if (volumeStep == 0) return;
 
             float newVolume = _channelVolumes[channel];
             // Clamped to 0-64. For example, a slide of -3 gives -0.75 per tick, and the first
             // whole step of -1 lands on the second tick with -0.5 carried.
-            newVolume = oldVolume > 0 ? Math.Min(MaxVolume, newVolume + oldVolume) : Math.Max(0, newVolume - (-oldVolume));
+            newVolume = volumeStep > 0 ? Math.Min(MaxVolume, newVolume + volumeStep) : Math.Max(0, newVolume - (-volumeStep));
             // The volume stays on whole steps, and the fractional part waits in the accumulator.
             _channelVolumes[channel] = (int)newVolume;
-            _channelVolumeAccum[channel] -= oldVolume;
+            _channelVolumeAccum[channel] -= volumeStep;
 
             ApplyChannelVolume(channel);
         }
@@ -398,13 +398,13 @@ namespace TrickyTracker.Core
             // One tick every 4 frames: FT2 applies pitch slide on tick 0, 4, 8...
             float pitchSlideTickDelta = _channelPitchSlides[channel] / VolumeSlideDivisor;
             _channelPitchAccum[channel] += pitchSlideTickDelta;
-            int oldPitchSlide = (int)Math.Truncate(_channelPitchAccum[channel]);
-            if (oldPitchSlide == 0) return;
+            int pitchStep = (int)Math.Truncate(_channelPitchAccum[channel]);
+            if (pitchStep == 0) return;
 
             // Use FT2 formula: Amiga period = 1712 / mult, pitch slide adds to period
             float newPeriod =
                 AmigaReferencePeriod / (_channelPitchMultipliers[channel] / AmigaOctaveAdjust) -
-                (float)oldPitchSlide;
+                pitchStep;
             // Clamp to valid Amiga range
             if (newPeriod > 0)
             {
@@ -413,7 +413,7 @@ namespace TrickyTracker.Core
                 // shrinks.
                 _channelPitchMultipliers[channel] = AmigaReferencePeriod / newPeriod * AmigaOctaveAdjust;
             }
-            _channelPitchAccum[channel] -= oldPitchSlide;
+            _channelPitchAccum[channel] -= pitchStep;
 
             try
             {
@@ -432,7 +432,7 @@ namespace TrickyTracker.Core
         private static void ApplyChannelVolume(int channel)
         {
             if (_channelActiveInstrument[channel] < 0) return;
-            // Raylib.net doesn't have per-voice volume, so we use sound-level volume
+            // Raylib-cs doesn't have per-voice volume, so we use sound-level volume
             // Map Amiga volume (0-64) to linear volume (0.0-1.0)
             float volume = Math.Clamp(_channelVolumes[channel] / 64.0f * ChannelMixHeadroom, 0.0f, 1.0f);
             Raylib.SetSoundVolume(_channelSounds[channel, _channelActiveInstrument[channel]], volume);
@@ -604,7 +604,7 @@ namespace TrickyTracker.Core
         {
             // Build a cached WAV (in-memory) for each instrument using the
             // instrument's inline loop settings.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < InstrumentModel.MaxInstruments; i++)
             {
                 InstrumentModel instrument = InstrumentBank.GetInstrument(i);
                 instrument.GenerateBlendedWaveform();
@@ -626,7 +626,7 @@ namespace TrickyTracker.Core
 
             BuildInstrumentCaches();
 
-            for (int instrument = 0; instrument < 8; instrument++)
+            for (int instrument = 0; instrument < InstrumentModel.MaxInstruments; instrument++)
             {
                 for (int channel = 0; channel < 4; channel++)
                 {
@@ -655,7 +655,7 @@ namespace TrickyTracker.Core
             if (!_isInitialized) return;
             // Out-of-range indices are ignored, so the cache and sound arrays are never indexed
             // past their eight instruments.
-            if (instrumentIndex < 0 || instrumentIndex >= 8) return;
+            if (instrumentIndex < 0 || instrumentIndex >= InstrumentModel.MaxInstruments) return;
 
             // Build cache for the specified instrument
             InstrumentModel instrument = InstrumentBank.GetInstrument(instrumentIndex);
@@ -709,7 +709,7 @@ namespace TrickyTracker.Core
             // Out-of-range channel or instrument indices are ignored, as for empty cells, so bad
             // note data cannot index past the arrays.
             if (channel < 0 || channel >= 4) return;
-            if (instrumentIndex < 0 || instrumentIndex >= 8) return;
+            if (instrumentIndex < 0 || instrumentIndex >= InstrumentModel.MaxInstruments) return;
 
             InstrumentModel instrument = InstrumentBank.GetInstrument(instrumentIndex);
 
@@ -803,7 +803,7 @@ namespace TrickyTracker.Core
             // Index 0 is rejected, and only notes that have an AmigaPeriods entry can be
             // previewed.
             if (noteIndex <= 0 || noteIndex >= MusicData.AmigaPeriods.Length) return;
-            if (instrumentIndex < 0 || instrumentIndex >= 8) return;
+            if (instrumentIndex < 0 || instrumentIndex >= InstrumentModel.MaxInstruments) return;
 
             // Check if this is a toggle-off (same note+instrument currently playing)
             InstrumentModel instrument = InstrumentBank.GetInstrument(instrumentIndex);
