@@ -25,7 +25,7 @@ public static class InstrumentEditor
         {
             // Any preview still playing would sound the previous instrument, so it is stopped
             // whenever the selection is set, even to the same value.
-            _currentInstrument = Math.Clamp(value, 0, 7);
+            _currentInstrument = Math.Clamp(value, 0, InstrumentModel.MaxInstruments - 1);
             AudioEngine.StopPreview();
         }
     }
@@ -37,7 +37,7 @@ public static class InstrumentEditor
     {
         get => _currentWaveformPoint;
         // Waveforms have 32 points, indexed 0 to 31.
-        set => _currentWaveformPoint = Math.Clamp(value, 0, 31);
+        set => _currentWaveformPoint = Math.Clamp(value, 0, InstrumentModel.WaveformLength - 1);
     }
 
     /// <summary>
@@ -76,7 +76,7 @@ public static class InstrumentEditor
         var instrument = InstrumentBank.GetInstrument(_currentInstrument);
         // The instrument is fetched before the index check, but nothing is written unless the
         // index is valid.
-        if (pointIndex < 0 || pointIndex >= 32) return;
+        if (pointIndex < 0 || pointIndex >= InstrumentModel.WaveformLength) return;
 
         int current = instrument.Waveform[pointIndex];
         // The sum is clamped before the cast to sbyte, so stepping past 127 stops at 127 instead
@@ -90,7 +90,7 @@ public static class InstrumentEditor
     public static void GenerateSine()
     {
         var instrument = InstrumentBank.GetInstrument(_currentInstrument);
-        for (int i = 0; i < 32; i++)
+        for (int i = 0; i < InstrumentModel.WaveformLength; i++)
         {
             // The 32 points cover one full cycle. The peak sits at i = 8 (sin = 1, value 127) and
             // the trough at i = 24 (value -127).
@@ -105,7 +105,7 @@ public static class InstrumentEditor
     public static void GenerateSquare()
     {
         var instrument = InstrumentBank.GetInstrument(_currentInstrument);
-        for (int i = 0; i < 32; i++)
+        for (int i = 0; i < InstrumentModel.WaveformLength; i++)
         {
             // This is a 50% duty cycle: points 0 to 15 are high and 16 to 31 are low, using the
             // full signed range.
@@ -119,12 +119,11 @@ public static class InstrumentEditor
     public static void GenerateSaw()
     {
         var instrument = InstrumentBank.GetInstrument(_currentInstrument);
-        for (int i = 0; i < 32; i++)
+        for (int i = 0; i < InstrumentModel.WaveformLength; i++)
         {
             double normalized = i / 32.0;
-            // The ramp rises from -128 at i = 0 to 102 at i = 31 (0.96875 * 255 - 128 = 119.03 -
-            // 128 ... truncated toward zero gives 119 - 128 = ... see cast), so it never reaches
-            // 127.
+            // The ramp rises from -128 at i = 0 to 119 at i = 31 (0.96875 * 255 - 128 = 119.03,
+            // truncated toward zero by the cast), so it never reaches 127.
             instrument.Waveform[i] = (sbyte)(normalized * 255 - 128);
         }
     }

@@ -40,7 +40,7 @@ public static class SegmentEditor
     public static int CurrentRow
     {
         get => _currentRow;
-        set => _currentRow = Math.Clamp(value, 0, 15);
+        set => _currentRow = Math.Clamp(value, 0, MusicData.RowsPerSegment - 1);
     }
 
     /// <summary>
@@ -90,7 +90,7 @@ public static class SegmentEditor
     public static void SetNoteOff()
     {
         // Note -1 marks a NoteOff.
-        MusicData.SetSegmentNote(MusicData.ChannelArrangements[_currentChannel].SegmentIndices[ArrangementEditor.CurrentPosition], _currentRow, 0, -1);
+        MusicData.SetSegmentNote(MusicData.ChannelArrangements[_currentChannel].SegmentIndices[ArrangementEditor.CurrentPosition], _currentRow, 0, NoteData.NoteOff);
     }
     
     /// <summary>
@@ -102,7 +102,7 @@ public static class SegmentEditor
         var note = GetNoteAt(segmentIndex, _currentRow);
         
         // Only change if there's an actual note (not empty or NoteOff)
-        if (note.Note != 0 && note.Note != -1)
+        if (note.Note != 0 && note.Note != NoteData.NoteOff)
         {
             // Change instrument but keep original note
             MusicData.SetSegmentNote(segmentIndex, _currentRow, newInstrumentIndex, note.Note);
@@ -129,7 +129,7 @@ public static class SegmentEditor
             return new NoteData(0, 0);
         
         var segment = MusicData.Segments[segmentIndex];
-        if (row < 0 || row >= 16)
+        if (row < 0 || row >= MusicData.RowsPerSegment)
             return new NoteData(0, 0);
         
         return segment.Notes[row];
@@ -150,41 +150,41 @@ public static class SegmentEditor
             if (wrapScrolling)
             {
                 // Wrap to last position
-                int totalPositions = MusicData.ArrangementLength * 16;
+                int totalPositions = MusicData.ArrangementLength * MusicData.RowsPerSegment;
                 // The position is flattened to a single tracker row (position * 16 + row) so
                 // wrapping can be done with one addition.
-                int currentTrackerRow = ArrangementEditor.CurrentPosition * 16 + _currentRow;
+                int currentTrackerRow = ArrangementEditor.CurrentPosition * MusicData.RowsPerSegment + _currentRow;
                 int newTrackerRow = currentTrackerRow - 1;
                 // Going up from tracker row 0 wraps to the last row. For example, with 3 positions
                 // the total is 48 and the cursor lands on row 47, which is position 2, row 15.
                 if (newTrackerRow < 0)
                     newTrackerRow += totalPositions;
                 
-                ArrangementEditor.CurrentPosition = newTrackerRow / 16;
-                _currentRow = newTrackerRow % 16;
+                ArrangementEditor.CurrentPosition = newTrackerRow / MusicData.RowsPerSegment;
+                _currentRow = newTrackerRow % MusicData.RowsPerSegment;
             }
             else if (ArrangementEditor.CurrentPosition > 0)
             {
                 // Without wrapping, the cursor stays at row 0 of the first position.
                 ArrangementEditor.CurrentPosition--;
-                _currentRow = 15; // Bottom of previous segment
+                _currentRow = MusicData.RowsPerSegment - 1; // Bottom of previous segment
             }
         }
-        else if (newRow >= 16)
+        else if (newRow >= MusicData.RowsPerSegment)
         {
             // Going below bottom - move to next tracker position
             if (wrapScrolling)
             {
                 // Wrap to first position
-                int totalPositions = MusicData.ArrangementLength * 16;
-                int currentTrackerRow = ArrangementEditor.CurrentPosition * 16 + _currentRow;
+                int totalPositions = MusicData.ArrangementLength * MusicData.RowsPerSegment;
+                int currentTrackerRow = ArrangementEditor.CurrentPosition * MusicData.RowsPerSegment + _currentRow;
                 int newTrackerRow = currentTrackerRow + 1;
                 // Stepping past the last row wraps to row 0 of position 0.
                 if (newTrackerRow >= totalPositions)
                     newTrackerRow = 0;
                 
-                ArrangementEditor.CurrentPosition = newTrackerRow / 16;
-                _currentRow = newTrackerRow % 16;
+                ArrangementEditor.CurrentPosition = newTrackerRow / MusicData.RowsPerSegment;
+                _currentRow = newTrackerRow % MusicData.RowsPerSegment;
             }
             else if (ArrangementEditor.CurrentPosition < MusicData.ArrangementLength - 1)
             {
@@ -218,15 +218,15 @@ public static class SegmentEditor
     {
         // Page up can land more than one segment above the cursor only after a wrap. For example,
         // position 0 row 5 with 4 positions gives 5 - 16 + 64 = 53, which is position 3, row 5.
-        int totalPositions = MusicData.ArrangementLength * 16;
-        int currentTrackerRow = ArrangementEditor.CurrentPosition * 16 + _currentRow;
-        int newTrackerRow = currentTrackerRow - 16; // Move up 16 rows (1 segment)
+        int totalPositions = MusicData.ArrangementLength * MusicData.RowsPerSegment;
+        int currentTrackerRow = ArrangementEditor.CurrentPosition * MusicData.RowsPerSegment + _currentRow;
+        int newTrackerRow = currentTrackerRow - MusicData.RowsPerSegment; // Move up 16 rows (1 segment)
         
         if (newTrackerRow < 0)
             newTrackerRow += totalPositions;
         
-        ArrangementEditor.CurrentPosition = newTrackerRow / 16;
-        _currentRow = newTrackerRow % 16;
+        ArrangementEditor.CurrentPosition = newTrackerRow / MusicData.RowsPerSegment;
+        _currentRow = newTrackerRow % MusicData.RowsPerSegment;
         _cursorMovedByKeyboard = true;
     }
 
@@ -235,17 +235,17 @@ public static class SegmentEditor
     /// </summary>
     public static void PageDown()
     {
-        int totalPositions = MusicData.ArrangementLength * 16;
-        int currentTrackerRow = ArrangementEditor.CurrentPosition * 16 + _currentRow;
-        int newTrackerRow = currentTrackerRow + 16; // Move down 16 rows (1 segment)
+        int totalPositions = MusicData.ArrangementLength * MusicData.RowsPerSegment;
+        int currentTrackerRow = ArrangementEditor.CurrentPosition * MusicData.RowsPerSegment + _currentRow;
+        int newTrackerRow = currentTrackerRow + MusicData.RowsPerSegment; // Move down 16 rows (1 segment)
         
         // Page down wraps to row 0, not to the same row of the first segment, unlike PageUp, which
         // keeps the row.
         if (newTrackerRow >= totalPositions)
             newTrackerRow = 0; // Wrap to top
         
-        ArrangementEditor.CurrentPosition = newTrackerRow / 16;
-        _currentRow = newTrackerRow % 16;
+        ArrangementEditor.CurrentPosition = newTrackerRow / MusicData.RowsPerSegment;
+        _currentRow = newTrackerRow % MusicData.RowsPerSegment;
         _cursorMovedByKeyboard = true;
     }
 
@@ -265,7 +265,7 @@ public static class SegmentEditor
     public static void GoToEnd()
     {
         ArrangementEditor.CurrentPosition = MusicData.ArrangementLength - 1;
-        _currentRow = 15;
+        _currentRow = MusicData.RowsPerSegment - 1;
         _cursorMovedByKeyboard = true;
     }
 
@@ -287,9 +287,9 @@ public static class SegmentEditor
     public static void JumpToTrackerPosition(int trackerRow, int channel)
     {
         // Convert tracker row to arrangement position + row (0-15)
-        int arrangementPos = trackerRow / 16;
+        int arrangementPos = trackerRow / MusicData.RowsPerSegment;
         // A negative trackerRow gives a negative row here, and nothing clamps it.
-        int rowInSegment = trackerRow % 16;
+        int rowInSegment = trackerRow % MusicData.RowsPerSegment;
         
         // Clamp to valid arrangement positions
         if (arrangementPos >= MusicData.ArrangementLength)
@@ -319,9 +319,9 @@ public static class SegmentEditor
         var segment = MusicData.Segments[segmentIndex];
         // The clipboard is a new array, so later edits to the segment do not change it, assuming
         // NoteData is a struct.
-        _clipboard = new NoteData[16];
+        _clipboard = new NoteData[MusicData.RowsPerSegment];
 
-        for (int i = 0; i < 16; i++)
+        for (int i = 0; i < MusicData.RowsPerSegment; i++)
         {
             _clipboard[i] = segment.Notes[i];
         }
@@ -346,7 +346,7 @@ public static class SegmentEditor
 
         // Clear the 16 notes of current segment
         var segment = MusicData.Segments[segmentIndex];
-        for (int i = 0; i < 16; i++)
+        for (int i = 0; i < MusicData.RowsPerSegment; i++)
         {
             segment.Notes[i] = new NoteData();
         }
@@ -376,7 +376,7 @@ public static class SegmentEditor
             return;
 
         var segment = MusicData.Segments[segmentIndex];
-        for (int i = 0; i < 16; i++)
+        for (int i = 0; i < MusicData.RowsPerSegment; i++)
         {
             segment.Notes[i] = _clipboard[i];
         }
@@ -410,7 +410,7 @@ public static class SegmentEditor
         // Create new segment at that ID
         MusicData.EnsureSegmentExists(newId);
         var segment = MusicData.Segments[newId];
-        for (int i = 0; i < 16; i++)
+        for (int i = 0; i < MusicData.RowsPerSegment; i++)
         {
             segment.Notes[i] = _clipboard[i];
         }
@@ -498,7 +498,7 @@ public static class SegmentEditor
 
         // Check if any notes exist in this segment
         bool hasNotes = false;
-        for (int i = 0; i < 16; i++)
+        for (int i = 0; i < MusicData.RowsPerSegment; i++)
         {
             if (segment.Notes[i].Note > 0)
             {
@@ -516,7 +516,7 @@ public static class SegmentEditor
         UndoManager.SaveSnapshot();
 
         // Transpose all notes in the segment
-        for (int i = 0; i < 16; i++)
+        for (int i = 0; i < MusicData.RowsPerSegment; i++)
         {
             int note = segment.Notes[i].Note;
             // Values 0 and -1 are markers for empty and NoteOff, so shifting them would turn them
