@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TrickyTracker.Core;
 namespace TrickyTracker.Export;
 
 /// <summary>
@@ -24,11 +23,11 @@ public static class CompressionMetrics
         var total = 0;
 
         // Note table
-        var segBytes = new List<byte>();
+        var noteBytes = new List<byte>();
         // Unlike the binary export, periods here are not halved, so the score reflects slightly
         // different bytes.
-        foreach (var note in data.NoteEntries) AddWord(segBytes, (ushort)note.Period);
-        total += ScoreBytes(segBytes);
+        foreach (var note in data.NoteEntries) AddWord(noteBytes, (ushort)note.Period);
+        total += ScoreBytes(noteBytes);
 
         // Song words — segments
         var segSongBytes = new List<byte>();
@@ -39,7 +38,7 @@ public static class CompressionMetrics
         // Song words — arrangements + length, shift, table-len
         var arrBytes = new List<byte>();
         foreach (var channel in data.ChannelArrangements)
-            foreach (var entry in channel) arrBytes.Add((byte)System.Math.Clamp(entry, 0, 255));
+            foreach (var entry in channel) arrBytes.Add((byte)Math.Clamp(entry, 0, 255));
         AddWord(arrBytes, (ushort)data.ArrangementLength);
         AddWord(arrBytes, (ushort)data.ArrangementLengthShift);
         AddWord(arrBytes, 3); // fixed constant
@@ -49,7 +48,7 @@ public static class CompressionMetrics
             // Unlike the export, this dereferences each instrument without a null check, so a null
             // entry throws and the caller reports zero.
             AddWord(arrBytes, (ushort)inst.WaveformType);
-            AddWord(arrBytes, (ushort)System.Math.Clamp(inst.Volume, 0, 255));
+            AddWord(arrBytes, (ushort)Math.Clamp(inst.Volume, 0, 255));
             AddWord(arrBytes, (ushort)ClampToInt16(inst.VolumeSlide));
             AddWord(arrBytes, (ushort)ClampToInt16(inst.PitchSlide));
         }
@@ -58,23 +57,23 @@ public static class CompressionMetrics
         return total;
     }
 
-    private static int ScoreBytes(System.Collections.Generic.List<byte> bytes)
+    private static int ScoreBytes(List<byte> bytes)
     {
         // The score is the count of bytes with each distinct value counting at most 12 times; for
         // example 20 zeros and 3 ones score 12 plus 3, so 15.
         if (bytes.Count == 0) return 0;
-        var freq = new System.Collections.Generic.Dictionary<byte, int>();
+        var freq = new Dictionary<byte, int>();
         foreach (var b in bytes) { freq.TryGetValue(b, out var c); freq[b] = c + 1; }
         var score = 0;
-        foreach (var c in freq.Values) score += System.Math.Min(c, CapPerValue);
+        foreach (var c in freq.Values) score += Math.Min(c, CapPerValue);
         return score;
     }
 
-    private static void AddWord(System.Collections.Generic.List<byte> bytes, ushort value)
+    private static void AddWord(List<byte> bytes, ushort value)
     {
         bytes.Add((byte)(value >> 8));
         bytes.Add((byte)(value & 0xFF));
     }
 
-    private static short ClampToInt16(int value) => (short)System.Math.Clamp(value, short.MinValue, short.MaxValue);
+    private static short ClampToInt16(int value) => (short)Math.Clamp(value, short.MinValue, short.MaxValue);
 }

@@ -157,8 +157,8 @@ public static class ExportDataBuilder
             Segment sourceSegment = MusicData.Segments[sourceSegmentIndex];
             // Each segment is 16 rows with two words per row: the export instrument index, then
             // the export note table index.
-            ushort[] words = new ushort[16 * 2];
-            for (int row = 0; row < 16; row++)
+            ushort[] words = new ushort[MusicData.RowsPerSegment * 2];
+            for (int row = 0; row < MusicData.RowsPerSegment; row++)
             {
                 NoteData note = sourceSegment.Notes[row];
                 ushort instrumentWord = GetInstrumentOffsetWord(note.Instrument, instrumentRemap);
@@ -258,7 +258,7 @@ public static class ExportDataBuilder
                     continue;
                 }
 
-                int sourceInstrumentId = Math.Clamp(note.Instrument, 0, 7);
+                int sourceInstrumentId = Math.Clamp(note.Instrument, 0, InstrumentModel.MaxInstruments - 1);
                 usageCounts.TryGetValue(sourceInstrumentId, out int count);
                 usageCounts[sourceInstrumentId] = count + 1;
             }
@@ -485,7 +485,7 @@ public static class ExportDataBuilder
 
         // An id with no remap entry is retried as its clamped 0..7 form, matching how
         // CollectInstrumentUsageCounts counted it. Failing that, it maps to export instrument 0.
-        int clampedInstrumentId = Math.Clamp(instrumentId, 0, 7);
+        int clampedInstrumentId = Math.Clamp(instrumentId, 0, InstrumentModel.MaxInstruments - 1);
         return (ushort)(instrumentRemap.TryGetValue(clampedInstrumentId, out int fallbackIndex) ? fallbackIndex : 0);
     }
 
@@ -509,7 +509,7 @@ public static class ExportDataBuilder
         IReadOnlyDictionary<int, int> instrumentRemap)
     {
         // Each channel covers every arrangement position times 16 rows, with two words per row.
-        int unfoldedLength = MusicData.ArrangementLength * 16;
+        int unfoldedLength = MusicData.ArrangementLength * MusicData.RowsPerSegment;
         List<ushort[]> channels = new(4);
 
         for (int channel = 0; channel < 4; channel++)
@@ -523,7 +523,7 @@ public static class ExportDataBuilder
                 // An out-of-range arrangement entry is unfolded from a fresh empty segment rather
                 // than throwing.
                 Segment segment = segIndex >= 0 && segIndex < MusicData.Segments.Count ? MusicData.Segments[segIndex] : new Segment();
-                for (int row = 0; row < 16; row++)
+                for (int row = 0; row < MusicData.RowsPerSegment; row++)
                 {
                     NoteData note = segment.Notes[row];
                     // As in the segment table, a note-off plays the silent instrument and cells
