@@ -452,8 +452,8 @@ public class ArrangementView : UIComponent
         Color bgColor = isEvenRow ? UITheme.ArrangementRowBg : UITheme.ArrangementRowBgAlt;
 
         // Add additional shading to the second half of each group of 4 rows for stronger visual grouping
-        bool isGroupHeaderRow = (position % 4 >= 2);
-        if (isGroupHeaderRow)
+        bool isSecondHalfOfGroup = (position % 4 >= 2);
+        if (isSecondHalfOfGroup)
         {
             bgColor = new Color(
                 (byte)Math.Max(0, bgColor.R - 8),
@@ -658,8 +658,7 @@ public class ArrangementView : UIComponent
             bool btnHovered = Raylib.CheckCollisionPointRec(Raylib.GetMousePosition(), btnRect);
 
             Color btnBg = btnHovered ? UITheme.ToolbarButtonHovered : baseColor;
-            bool btnEnabled = isEnabled;
-            if (!btnEnabled)
+            if (!isEnabled)
             {
                 // Gray out disabled buttons
                 btnBg = Color.Lerp(btnBg, UITheme.BackgroundColor, 0.5f);
@@ -669,7 +668,7 @@ public class ArrangementView : UIComponent
             Raylib.DrawRectangleRoundedLines(btnRect, 0.2f, 4, UITheme.BorderColor);
 
             // Button text or icon drawing
-            Color btnTextColor = btnEnabled ? UITheme.TextPrimary : Color.Lerp(UITheme.TextPrimary, UITheme.BackgroundColor, 0.5f);
+            Color btnTextColor = isEnabled ? UITheme.TextPrimary : Color.Lerp(UITheme.TextPrimary, UITheme.BackgroundColor, 0.5f);
 
             // Check if it's an icon placeholder
             if (label == "_up_")
@@ -706,7 +705,7 @@ public class ArrangementView : UIComponent
             }
 
             // Click handling uses the same action delegate
-            if (btnHovered && btnEnabled && !UIManager.ShouldBlockMouseInput &&
+            if (btnHovered && isEnabled && !UIManager.ShouldBlockMouseInput &&
                 Raylib.IsMouseButtonPressed(MouseButton.Left))
             {
                 // The action runs during drawing, so the arrangement can change partway through
@@ -755,14 +754,14 @@ public class ArrangementView : UIComponent
                 Raylib.DrawRectangleLines(x, y, 30, 22, UITheme.BorderColor);
 
                 // Draw value
-                string hexValue = MusicData.PacingTable[index].ToString();
-                Vector2 textSize = Raylib.MeasureTextEx(UITheme.DefaultFont, hexValue, UITheme.ScaleFont(15f), 1f);
+                string valueText = MusicData.PacingTable[index].ToString();
+                Vector2 textSize = Raylib.MeasureTextEx(UITheme.DefaultFont, valueText, UITheme.ScaleFont(15f), 1f);
                 var textPos = new Vector2(
                     x + (30 - textSize.X) / 2,
                     y + 3
                 );
 
-                Raylib.DrawTextEx(UITheme.DefaultFont, hexValue, textPos, UITheme.ScaleFont(15f), 1f, cellText);
+                Raylib.DrawTextEx(UITheme.DefaultFont, valueText, textPos, UITheme.ScaleFont(15f), 1f, cellText);
 
                 // Handle mouse clicks
                 if (cellHovered && !UIManager.ShouldBlockMouseInput)

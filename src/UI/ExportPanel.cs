@@ -55,11 +55,11 @@ public class ExportPanel : UIComponent
         int panelHeight = TopMargin + 40 + ButtonHeight * 3 + ButtonSpacing * 2 + BottomMargin;
 
         // Centred horizontally. This goes negative when the panel is wider than the container.
-        int screenCenterX = (int)((containerBounds.Width - panelWidth) / 2);
+        int panelX = (int)((containerBounds.Width - panelWidth) / 2);
         // Placed 20% down rather than vertically centred.
-        int screenCenterY = (int)((containerBounds.Height) * 0.2f);
+        int panelY = (int)((containerBounds.Height) * 0.2f);
 
-        Bounds = new Rectangle(screenCenterX, screenCenterY, panelWidth, panelHeight);
+        Bounds = new Rectangle(panelX, panelY, panelWidth, panelHeight);
 
         int yOffset = TopMargin;
 

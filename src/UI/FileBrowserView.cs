@@ -473,27 +473,27 @@ namespace TrickyTracker.UI
                     new Color(60, 80, 120, 255));
             }
 
-            // Checkbox
-            float checkboxSize = 12;
-            float checkboxX = Bounds.X + 12;
-            float checkboxY = y + 2;
+            // Icon
+            float iconSize = 12;
+            float iconX = Bounds.X + 12;
+            float iconY = y + 2;
 
-            Rectangle checkbox = new Rectangle(checkboxX, checkboxY, checkboxSize, checkboxSize);
+            Rectangle icon = new Rectangle(iconX, iconY, iconSize, iconSize);
 
             // Draw icon by item type
             if (item.IsDirectory || item.IsParentDirectory)
             {
                 // Directory icon (yellowish folder)
-                Raylib.DrawRectangleRec(checkbox, new Color(220, 180, 50, 255));
+                Raylib.DrawRectangleRec(icon, new Color(220, 180, 50, 255));
             }
             else
             {
                 // File icon (gray doc)
-                Raylib.DrawRectangleRec(checkbox, new Color(160, 160, 160, 255));
+                Raylib.DrawRectangleRec(icon, new Color(160, 160, 160, 255));
             }
 
             // Border
-            Raylib.DrawRectangleLinesEx(checkbox, 1, UITheme.BorderColor);
+            Raylib.DrawRectangleLinesEx(icon, 1, UITheme.BorderColor);
 
             // Item name
             Color textColor = isSelected ? UITheme.TextPrimary : UITheme.GridText;

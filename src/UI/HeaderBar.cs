@@ -115,7 +115,7 @@ namespace TrickyTracker.UI
             base.Update();
 
             // Update runtime display using precise floating point calculation
-            int totalSteps = MusicData.ArrangementLength * 16;
+            int totalSteps = MusicData.ArrangementLength * MusicData.RowsPerSegment;
             // 8 / 50 = 0.16 s per step, so one position lasts 2.56 s; e.g. 64 positions = 1024
             // steps = 163.84 s, shown as "02:43".
             double secondsPerStep = 8 / 50.0;

@@ -142,7 +142,7 @@ public class InfoView : UIComponent
         DrawTextCentered("Export Statistics", Bounds.X, currentY, Bounds.Width, UITheme.TextPrimary);
         currentY = currentY + HeaderHeight;
         DrawSeparator(currentY);
-        currentY = currentY + (float)SectionSpacing;
+        currentY = currentY + SectionSpacing;
 
         float leftY = currentY;
         Raylib.DrawTextEx(UITheme.DefaultFont, "Notes:", new Vector2(leftStartX, leftY), 18, 1, UITheme.ArrangementHeaderText);
@@ -284,7 +284,7 @@ public class InfoView : UIComponent
                                     // column whose arrangement uses this segment: column 3, note 5
                                     // gives row 3*16+5 = 53. Later placements of the same segment
                                     // are not reported.
-                                    int row = colIndex * 16 + noteIndex;
+                                    int row = colIndex * MusicData.RowsPerSegment + noteIndex;
                                     return (Row: row, Col: ch);
                                 }
                             }
@@ -325,7 +325,7 @@ public class InfoView : UIComponent
                 NoteData note = segment.Notes[noteIndex];
                 // Notes hold bank slots 0..7; empty cells and other values never produce a
                 // location.
-                if (note.Note > 0 && note.Instrument >= 0 && note.Instrument < 8)
+                if (note.Note > 0 && note.Instrument >= 0 && note.Instrument < InstrumentModel.MaxInstruments)
                 {
                     InstrumentModel? instrument = InstrumentBank.GetInstrument(note.Instrument);
                     if (instrument != null)
@@ -344,7 +344,7 @@ public class InfoView : UIComponent
                                 {
                                     if (arr.SegmentIndices[colIndex] == segIndex)
                                     {
-                                        int row = colIndex * 16 + noteIndex;
+                                        int row = colIndex * MusicData.RowsPerSegment + noteIndex;
                                         return (Row: row, Col: ch);
                                     }
                                 }
@@ -391,7 +391,7 @@ public class InfoView : UIComponent
                 {
                     // Segment cells point at the first row of the segment's column block: each
                     // arrangement column spans 16 rows, so column 2 starts at row 32.
-                    int row = colIndex * 16;
+                    int row = colIndex * MusicData.RowsPerSegment;
                     return (Row: row, Col: ch);
                 }
             }

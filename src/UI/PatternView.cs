@@ -65,8 +65,8 @@ namespace TrickyTracker.UI
                 return;
 
             // A global row of 37 gives position 2, row 5.
-            int clickedPosition = clickedGlobalRow / 16;
-            int clickedRow = clickedGlobalRow % 16;
+            int clickedPosition = clickedGlobalRow / MusicData.RowsPerSegment;
+            int clickedRow = clickedGlobalRow % MusicData.RowsPerSegment;
 
             if (clickedPosition >= MusicData.ArrangementLength)
                 return;
@@ -131,11 +131,11 @@ namespace TrickyTracker.UI
             HandleMouseClick();
             
             // Calculate total content height for proper scrolling
-            float totalContentHeight = MusicData.ArrangementLength * RowHeight * 16;
+            float totalContentHeight = MusicData.ArrangementLength * RowHeight * MusicData.RowsPerSegment;
             float visibleHeight = Bounds.Height - HeaderHeight;
 
             // Handle mouse scrolling
-            Raylib_cs.Rectangle scrollableBounds = new Raylib_cs.Rectangle(
+            Rectangle scrollableBounds = new Rectangle(
                 Bounds.X,
                 Bounds.Y + HeaderHeight,
                 Bounds.Width,
@@ -291,15 +291,15 @@ namespace TrickyTracker.UI
             float startY = Bounds.Y + HeaderHeight;
 
             // Calculate visible range and only draw what's needed
-            int firstVisibleBlock = (int)(_scrollOffsetPixels / (RowHeight * 16));
+            int firstVisibleBlock = (int)(_scrollOffsetPixels / (RowHeight * MusicData.RowsPerSegment));
             // Two extra blocks cover a partly visible block at both the top and the bottom edge.
-            int visibleBlocks = (int)((Bounds.Height - HeaderHeight) / (RowHeight * 16)) + 2;
+            int visibleBlocks = (int)((Bounds.Height - HeaderHeight) / (RowHeight * MusicData.RowsPerSegment)) + 2;
 
             for (int pos = firstVisibleBlock; pos < Math.Min(firstVisibleBlock + visibleBlocks, MusicData.ArrangementLength); pos++)
             {
                 // Every block is 16 rows tall, so block pos starts at pos * 16 * RowHeight,
                 // shifted by the scroll.
-                float blockY = startY + pos * RowHeight * 16 - _scrollOffsetPixels;
+                float blockY = startY + pos * RowHeight * MusicData.RowsPerSegment - _scrollOffsetPixels;
 
                 DrawPatternBlock(pos, blockY, startX, startY);
             }
@@ -316,12 +316,12 @@ namespace TrickyTracker.UI
                 float channelX = startX + RowNumberWidth + ch * (ColumnWidth + ColumnSpacing);
                 float columnSpacing = ColumnWidth + ColumnSpacing;
                 Raylib.DrawRectangleRec(new Rectangle(
-                    channelX - ColumnSpacing / 2, blockY, columnSpacing, RowHeight * 16
+                    channelX - ColumnSpacing / 2, blockY, columnSpacing, RowHeight * MusicData.RowsPerSegment
                 ), blockColor);
             }
 
             // Draw rows for this block
-            for (int row = 0; row < 16; row++)
+            for (int row = 0; row < MusicData.RowsPerSegment; row++)
             {
                 float rowY = blockY + row * RowHeight;
 
@@ -329,7 +329,7 @@ namespace TrickyTracker.UI
                 if (rowY < startY - RowHeight || rowY > Bounds.Y + Bounds.Height)
                     continue;
 
-                int globalRow = position * 16 + row;
+                int globalRow = position * MusicData.RowsPerSegment + row;
                 bool isCursorRow = InputManager.CurrentMode == InputManager.EditorMode.SegmentEdit &&
                                   position == ArrangementEditor.CurrentPosition &&
                                   row == SegmentEditor.CurrentRow;
@@ -420,8 +420,7 @@ namespace TrickyTracker.UI
             // Calculate elapsed time in mm:ss.xx format
             // Engine: 50Hz ticks, speed=8 ticks per row
             int speed = 8;
-            int rowsTotal = globalRow;
-            int totalTicks = rowsTotal * speed;
+            int totalTicks = globalRow * speed;
             int totalHundredths = totalTicks * 100 / 50; // 1 tick = 2 hundredths
             int minutes = totalHundredths / 6000;
             int seconds = totalHundredths / 100 % 60;
@@ -515,7 +514,7 @@ namespace TrickyTracker.UI
         private static Color GetInstrumentColor(int instrumentIndex)
         {
             // Only indices 0..7 get instrument colors; anything else uses the primary text color.
-            if (instrumentIndex < 0 || instrumentIndex >= 8)
+            if (instrumentIndex < 0 || instrumentIndex >= InstrumentModel.MaxInstruments)
                 return UITheme.TextPrimary;
 
             return UITheme.InstrumentColors[instrumentIndex % UITheme.InstrumentColors.Length];
@@ -527,7 +526,7 @@ namespace TrickyTracker.UI
 
             // Calculate the full global row directly from current playback position
             int curGlobalRow =
-                AudioEngine.CurrentArrangementPosition * 16 + AudioEngine.CurrentRowInSegment;
+                AudioEngine.CurrentArrangementPosition * MusicData.RowsPerSegment + AudioEngine.CurrentRowInSegment;
 
             // Negative positions, which can mean no valid playback row, leave the scroll as it is.
             if (curGlobalRow < 0) return;
@@ -565,7 +564,7 @@ namespace TrickyTracker.UI
 
             // Calculate full global row directly from cursor position
             int cursorGlobalRow =
-                ArrangementEditor.CurrentPosition * 16 + SegmentEditor.CurrentRow;
+                ArrangementEditor.CurrentPosition * MusicData.RowsPerSegment + SegmentEditor.CurrentRow;
 
             // Uses the same middle-third rule as EnsurePlayheadVisible, applied to the edit
             // cursor.

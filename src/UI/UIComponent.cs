@@ -89,13 +89,13 @@ public class UIComponent
 
     public UIComponent At(int x, int y)
     {
-        Bounds = new Rectangle((float)x, (float)y, Bounds.Width, Bounds.Height);
+        Bounds = new Rectangle(x, y, Bounds.Width, Bounds.Height);
         return this;
     }
 
     public UIComponent Size(int w, int h)
     {
-        Bounds = new Rectangle(Bounds.X, Bounds.Y, (float)w, (float)h);
+        Bounds = new Rectangle(Bounds.X, Bounds.Y, w, h);
         return this;
     }
 

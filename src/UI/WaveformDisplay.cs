@@ -195,7 +195,7 @@ public class WaveformDisplay : UIComponent
         float runningSampleOffset = 0f;
 
         // Pitch slide step per sample (PitchSlide / 32)
-        float pitchSlidePerLoop = (float)inst.PitchSlide / (float)waveform.Length;
+        float pitchSlidePerSample = (float)inst.PitchSlide / waveform.Length;
 
         // Draw as connected vertices with running sample position offset
         for (int i = 0; i < numSamples - 1; i++)
@@ -279,7 +279,7 @@ public class WaveformDisplay : UIComponent
             effectiveVolume = Math.Clamp(effectiveVolume, 0f, 1f);
 
             // After 32 samples the offset has moved by PitchSlide sample positions.
-            runningSampleOffset += pitchSlidePerLoop;
+            runningSampleOffset += pitchSlidePerSample;
         }
     }
 
@@ -325,7 +325,7 @@ public class WaveformDisplay : UIComponent
     /// </summary>
     private static sbyte[] GenerateWaveformData(WaveformType type)
     {
-        const int sampleCount = 32;
+        const int sampleCount = InstrumentModel.WaveformLength;
         sbyte[] waveform = new sbyte[sampleCount];
 
         switch (type)
@@ -374,7 +374,7 @@ public class WaveformDisplay : UIComponent
     {
         // Only slots 0 to 7 take a theme colour; any other index falls back to the primary text
         // colour.
-        if (instrumentIndex >= 0 && instrumentIndex < 8)
+        if (instrumentIndex >= 0 && instrumentIndex < InstrumentModel.MaxInstruments)
         {
             return UITheme.InstrumentColors[instrumentIndex % UITheme.InstrumentColors.Length];
         }
