@@ -33,7 +33,7 @@ namespace TrickyTracker.UI
             _nameLabel = new UILabel("", 30, new Color(200, 200, 255, 100));
             // The provider runs again each time the label reads its text, so a rename or a paste
             // shows up without any further update.
-            _nameLabel.SetTextProvider(() => TrickyTracker.Core.InstrumentBank.GetInstrument(_instrumentIndex).Name);
+            _nameLabel.SetTextProvider(() => InstrumentBank.GetInstrument(_instrumentIndex).Name);
             AddChild(_nameLabel);
 
             // Create primary waveform display (loop region)
@@ -46,44 +46,44 @@ namespace TrickyTracker.UI
 
             // Create period slider (PER)
             _periodSlider = new UISlider("PER", 0, 4,
-                () => TrickyTracker.Core.InstrumentBank.GetInstrument(instrumentIndex).PeriodMultiplierIndex,
+                () => InstrumentBank.GetInstrument(instrumentIndex).PeriodMultiplierIndex,
                 val => {
-                    TrickyTracker.Core.InstrumentBank.GetInstrument(instrumentIndex).PeriodMultiplierIndex = val;
+                    InstrumentBank.GetInstrument(instrumentIndex).PeriodMultiplierIndex = val;
                     // Period changes the generated sound, so the cached sound is rebuilt here;
                     // volume and the two slides do not reload it.
-                    TrickyTracker.Core.AudioEngine.ReloadInstrumentSound(instrumentIndex);
+                    AudioEngine.ReloadInstrumentSound(instrumentIndex);
                 },
-                0); // Default 0 (4x period)
+                0); // Default 0 (1x period)
             AddChild(_periodSlider);
 
             // Create mix slider (MIX)
             _mixSlider = new UISlider("MIX", 1, 4,
-                () => TrickyTracker.Core.InstrumentBank.GetInstrument(instrumentIndex).MixAmount,
+                () => InstrumentBank.GetInstrument(instrumentIndex).MixAmount,
                 val => {
-                    TrickyTracker.Core.InstrumentBank.GetInstrument(instrumentIndex).MixAmount = val;
-                    TrickyTracker.Core.AudioEngine.ReloadInstrumentSound(instrumentIndex);
+                    InstrumentBank.GetInstrument(instrumentIndex).MixAmount = val;
+                    AudioEngine.ReloadInstrumentSound(instrumentIndex);
                 },
                 1); // Default 1 (normal)
             AddChild(_mixSlider);
 
-            // Create volume slider (VOL) - shows hex values
+            // Create volume slider (VOL)
             _volumeSlider = new UISlider("VOL", 0, 64,
-                () => TrickyTracker.Core.InstrumentBank.GetInstrument(instrumentIndex).Volume,
-                val => TrickyTracker.Core.InstrumentBank.GetInstrument(instrumentIndex).Volume = val,
+                () => InstrumentBank.GetInstrument(instrumentIndex).Volume,
+                val => InstrumentBank.GetInstrument(instrumentIndex).Volume = val,
                 64); // Default 64 (0x40)
             AddChild(_volumeSlider);
 
             // Create volume slide slider (VSL) - signed range
             _volumeSlideSlider = new UISlider("VSL", -32, 31,
-                () => TrickyTracker.Core.InstrumentBank.GetInstrument(instrumentIndex).VolumeSlide,
-                val => TrickyTracker.Core.InstrumentBank.GetInstrument(instrumentIndex).VolumeSlide = val,
+                () => InstrumentBank.GetInstrument(instrumentIndex).VolumeSlide,
+                val => InstrumentBank.GetInstrument(instrumentIndex).VolumeSlide = val,
                 0); // Default 0
             AddChild(_volumeSlideSlider);
 
             // Create pitch slide slider (PSL) - signed range
             _pitchSlideSlider = new UISlider("PSL", -256, 254,
-                () => TrickyTracker.Core.InstrumentBank.GetInstrument(instrumentIndex).PitchSlide,
-                val => TrickyTracker.Core.InstrumentBank.GetInstrument(instrumentIndex).PitchSlide = val,
+                () => InstrumentBank.GetInstrument(instrumentIndex).PitchSlide,
+                val => InstrumentBank.GetInstrument(instrumentIndex).PitchSlide = val,
                 0); // Default 0
             AddChild(_pitchSlideSlider);
         }
@@ -191,8 +191,8 @@ namespace TrickyTracker.UI
                 // that is not selected does not select it.
                 if (Raylib.CheckCollisionPointRec(mousePos, copyRect))
                 {
-                    TrickyTracker.Core.InstrumentBank.CopyInstrument(_instrumentIndex);
-                    string name = TrickyTracker.Core.InstrumentBank.GetInstrument(_instrumentIndex).Name;
+                    InstrumentBank.CopyInstrument(_instrumentIndex);
+                    string name = InstrumentBank.GetInstrument(_instrumentIndex).Name;
                     UIManager.Toast($"Copied {name}", ToastManager.Severity.Notice);
                     // Returning here skips base.Update, so the children get no input on a click
                     // that copy or paste consumed.
@@ -203,13 +203,13 @@ namespace TrickyTracker.UI
                     // The snapshot is taken before the paste attempt, so it is saved even when
                     // there is nothing to paste.
                     UndoManager.SaveSnapshot();
-                    bool ok = TrickyTracker.Core.InstrumentBank.PasteInstrument(_instrumentIndex);
+                    bool ok = InstrumentBank.PasteInstrument(_instrumentIndex);
                     if (ok)
                     {
                         // A successful paste replaces the instrument parameters, so the sound is
                         // rebuilt just as after the period and mix sliders change.
-                        TrickyTracker.Core.AudioEngine.ReloadInstrumentSound(_instrumentIndex);
-                        string name = TrickyTracker.Core.InstrumentBank.GetInstrument(_instrumentIndex).Name;
+                        AudioEngine.ReloadInstrumentSound(_instrumentIndex);
+                        string name = InstrumentBank.GetInstrument(_instrumentIndex).Name;
                         UIManager.Toast($"Pasted {name}", ToastManager.Severity.Notice);
                     }
                     else
@@ -250,15 +250,15 @@ namespace TrickyTracker.UI
         private void ShowRenameModal()
         {
             var textModal = new UITextInputModal(
-                $"Rename [{TrickyTracker.Core.InstrumentBank.GetInstrument(_instrumentIndex).Name}]",
-                TrickyTracker.Core.InstrumentBank.GetInstrument(_instrumentIndex).Name,
+                $"Rename [{InstrumentBank.GetInstrument(_instrumentIndex).Name}]",
+                InstrumentBank.GetInstrument(_instrumentIndex).Name,
                 32,
                 newName =>
                 {
                     // The snapshot is taken only when the modal confirms, so cancelling the rename
                     // leaves the undo history unchanged.
                     UndoManager.SaveSnapshot();
-                    TrickyTracker.Core.InstrumentBank.GetInstrument(_instrumentIndex).Name = newName;
+                    InstrumentBank.GetInstrument(_instrumentIndex).Name = newName;
                 });
 
             UIManager.ShowModal(textModal);

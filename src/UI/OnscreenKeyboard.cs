@@ -34,8 +34,8 @@ namespace TrickyTracker.UI
         /// </summary>
         private static readonly int[] BlackBase = { 2, 4, 7, 9, 11 };   // C# D# F# G# A#
 
-        private readonly Raylib_cs.Rectangle[] _whiteKeyRects = new Raylib_cs.Rectangle[7];
-        private readonly Raylib_cs.Rectangle[] _blackKeyRects = new Raylib_cs.Rectangle[5];
+        private readonly Rectangle[] _whiteKeyRects = new Rectangle[7];
+        private readonly Rectangle[] _blackKeyRects = new Rectangle[5];
 
         // Per-key visual state: time (in seconds) until which the key is shown as pressed
         private readonly Dictionary<int, float> _pressedTimestamps = new Dictionary<int, float>();
@@ -46,7 +46,7 @@ namespace TrickyTracker.UI
         private const float KeyPressedFadeTime = 0.18f;
 
         // Octave selector boxes (2..5)
-        private readonly Raylib_cs.Rectangle[] _octaveRects = new Raylib_cs.Rectangle[4];
+        private readonly Rectangle[] _octaveRects = new Rectangle[4];
 
         // Black key size relative to the white key width and the keyboard height
         private const float BlackKeyWidthFrac = 0.58f;
@@ -68,16 +68,16 @@ namespace TrickyTracker.UI
         public override void Update()
         {
             // Early return if an overlay view is active (disables input for main UI)
-            if (TrickyTracker.UI.UIManager.IsInfoViewActive || TrickyTracker.UI.UIManager.IsConfigViewActive)
+            if (UIManager.IsInfoViewActive || UIManager.IsConfigViewActive)
                 return;
-            if (TrickyTracker.UI.UIManager.ShouldBlockMouseInput)
+            if (UIManager.ShouldBlockMouseInput)
                 return;
 
             base.Update();
 
-            Vector2 mouse = Raylib_cs.Raylib.GetMousePosition();
-            bool mouseDown = Raylib_cs.Raylib.IsMouseButtonDown(MouseButton.Left);
-            bool mouseClicked = Raylib_cs.Raylib.IsMouseButtonPressed(MouseButton.Left);
+            Vector2 mouse = Raylib.GetMousePosition();
+            bool mouseDown = Raylib.IsMouseButtonDown(MouseButton.Left);
+            bool mouseClicked = Raylib.IsMouseButtonPressed(MouseButton.Left);
 
             // Handle octave button click
             if (mouseClicked)
@@ -89,19 +89,19 @@ namespace TrickyTracker.UI
                 {
                     NoteInput.CurrentOctave = octaveHit.Value;
                     // Visible feedback + persist across runs.
-                    TrickyTracker.UI.UIManager.Toast($"Octave: {octaveHit.Value}",
-                        TrickyTracker.UI.ToastManager.Severity.Notice);
+                    UIManager.Toast($"Octave: {octaveHit.Value}",
+                        ToastManager.Severity.Notice);
                     // A failure to save the config must not stop the octave change; the new octave
                     // is still applied for this session.
                     try
                     {
-                        TrickyTracker.Core.ConfigManager.SetInt("DefaultOctave", octaveHit.Value);
-                        TrickyTracker.Core.ConfigManager.Save();
+                        ConfigManager.SetInt("DefaultOctave", octaveHit.Value);
+                        ConfigManager.Save();
                     }
                     catch { }
                     // Consume the click so views behind the keyboard don't process it too.
-                    TrickyTracker.UI.UIManager.ConsumeMouseClick();
-                    TrickyTracker.UI.UIManager.FocusTracker();
+                    UIManager.ConsumeMouseClick();
+                    UIManager.FocusTracker();
                     // Marks the press as started so the release branch on a later frame can reset
                     // it. The early return keeps the same click from also being handled as a key
                     // press.
@@ -112,7 +112,7 @@ namespace TrickyTracker.UI
 
             // Only the first press has to land inside the strip. After that, the drag branch keeps
             // running while the button is held, even if the mouse leaves Bounds.
-            bool inBounds = Raylib_cs.Raylib.CheckCollisionPointRec(mouse, Bounds);
+            bool inBounds = Raylib.CheckCollisionPointRec(mouse, Bounds);
 
             if (mouseClicked && inBounds)
             {
@@ -133,7 +133,7 @@ namespace TrickyTracker.UI
             var removals = new List<int>();
             // Expired keys are collected first and removed afterwards, because removing from a
             // Dictionary while enumerating it throws.
-            float now = (float)Raylib_cs.Raylib.GetTime();
+            float now = (float)Raylib.GetTime();
             foreach (var kv in _pressedTimestamps)
             {
                 if (kv.Value <= now)
@@ -161,7 +161,7 @@ namespace TrickyTracker.UI
         {
             for (int i = 0; i < _octaveRects.Length; i++)
             {
-                if (Raylib_cs.Raylib.CheckCollisionPointRec(mouse, _octaveRects[i]))
+                if (Raylib.CheckCollisionPointRec(mouse, _octaveRects[i]))
                     return 2 + i; // 2..5
             }
             return null;
@@ -186,13 +186,13 @@ namespace TrickyTracker.UI
             // Black keys drawn on top, test first
             for (int i = 0; i < _blackKeyRects.Length; i++)
             {
-                if (Raylib_cs.Raylib.CheckCollisionPointRec(mouse, _blackKeyRects[i]))
+                if (Raylib.CheckCollisionPointRec(mouse, _blackKeyRects[i]))
                     return BlackBase[i];
             }
 
             for (int i = 0; i < _whiteKeyRects.Length; i++)
             {
-                if (Raylib_cs.Raylib.CheckCollisionPointRec(mouse, _whiteKeyRects[i]))
+                if (Raylib.CheckCollisionPointRec(mouse, _whiteKeyRects[i]))
                     return WhiteBase[i];
             }
             return null;
@@ -209,7 +209,7 @@ namespace TrickyTracker.UI
             // At octave 5, 12 + 36 = 48 still fits the clamp, so nothing from 2..5 is cut off. Any
             // octave above 5 would pile every high key onto 48.
             int curNote = baseNote + (octave - 2) * 12;
-            curNote = System.Math.Clamp(curNote, 1, 48);
+            curNote = Math.Clamp(curNote, 1, 48);
 
             // Trigger preview note with the current instrument
             int instrument = InstrumentEditor.CurrentInstrument;
@@ -229,11 +229,11 @@ namespace TrickyTracker.UI
             }
 
             // Register press (fading visual)
-            _pressedTimestamps[curNote] = (float)Raylib_cs.Raylib.GetTime() + KeyPressedFadeTime;
+            _pressedTimestamps[curNote] = (float)Raylib.GetTime() + KeyPressedFadeTime;
 
             // Keeps the press from also reaching views underneath. It runs on drag retriggers too,
             // not only on the initial click.
-            TrickyTracker.UI.UIManager.ConsumeMouseClick();
+            UIManager.ConsumeMouseClick();
         }
 
         /// <summary>
@@ -243,7 +243,7 @@ namespace TrickyTracker.UI
         public override void Draw()
         {
             // Early return if an overlay view is active (hides main UI during overlay)
-            if (TrickyTracker.UI.UIManager.IsInfoViewActive || TrickyTracker.UI.UIManager.IsConfigViewActive)
+            if (UIManager.IsInfoViewActive || UIManager.IsConfigViewActive)
                 return;
 
             // Gather notes that are currently playing so we can highlight their key slots.
@@ -276,9 +276,9 @@ namespace TrickyTracker.UI
                     ? new Color(200, 200, 200, 255)
                     : (playing && playingBaseNotes.TryGetValue(WhiteBase[i], out int ch) && ch >= 0 && ConfigManager.IsKeyboardColoringEnabled())
                         ? new Color( // Brightened instrument color for playing keys
-                            (byte)System.Math.Min(255, UITheme.InstrumentColors[ch % UITheme.InstrumentColors.Length].R + 60),
-                            (byte)System.Math.Min(255, UITheme.InstrumentColors[ch % UITheme.InstrumentColors.Length].G + 60),
-                            (byte)System.Math.Min(255, UITheme.InstrumentColors[ch % UITheme.InstrumentColors.Length].B + 60),
+                            (byte)Math.Min(255, UITheme.InstrumentColors[ch % UITheme.InstrumentColors.Length].R + 60),
+                            (byte)Math.Min(255, UITheme.InstrumentColors[ch % UITheme.InstrumentColors.Length].G + 60),
+                            (byte)Math.Min(255, UITheme.InstrumentColors[ch % UITheme.InstrumentColors.Length].B + 60),
                             (byte)255)
                         : new Color(240, 240, 240, 255);
                 Color outline = new Color(60, 60, 70, 255);
@@ -299,9 +299,9 @@ namespace TrickyTracker.UI
                     ? new Color(50, 50, 50, 255)
                     : (playing && playingBaseNotes.TryGetValue(BlackBase[i], out int ch) && ch >= 0 && ConfigManager.IsKeyboardColoringEnabled())
                         ? new Color( // Darkened instrument color for playing keys
-                            (byte)System.Math.Max(0, UITheme.InstrumentColors[ch % UITheme.InstrumentColors.Length].R - 30),
-                            (byte)System.Math.Max(0, UITheme.InstrumentColors[ch % UITheme.InstrumentColors.Length].G - 30),
-                            (byte)System.Math.Max(0, UITheme.InstrumentColors[ch % UITheme.InstrumentColors.Length].B - 30),
+                            (byte)Math.Max(0, UITheme.InstrumentColors[ch % UITheme.InstrumentColors.Length].R - 30),
+                            (byte)Math.Max(0, UITheme.InstrumentColors[ch % UITheme.InstrumentColors.Length].G - 30),
+                            (byte)Math.Max(0, UITheme.InstrumentColors[ch % UITheme.InstrumentColors.Length].B - 30),
                             (byte)255)
                         : new Color(30, 30, 30, 255);
                 Color outline = new Color(20, 20, 24, 255);
@@ -370,7 +370,7 @@ namespace TrickyTracker.UI
 
             var segment = MusicData.Segments[segIdx];
             // A segment holds 16 rows, so rows outside 0..15 yield no note.
-            if (row >= 16)
+            if (row >= MusicData.RowsPerSegment)
                 return null;
 
             var noteData = segment.Notes[row];
@@ -394,7 +394,7 @@ namespace TrickyTracker.UI
 
             for (int i = 0; i < 7; i++)
             {
-                _whiteKeyRects[i] = new Raylib_cs.Rectangle(
+                _whiteKeyRects[i] = new Rectangle(
                     Bounds.X + i * whiteW,
                     Bounds.Y,
                     whiteW,
@@ -418,7 +418,7 @@ namespace TrickyTracker.UI
             };
             for (int i = 0; i < 5; i++)
             {
-                _blackKeyRects[i] = new Raylib_cs.Rectangle(
+                _blackKeyRects[i] = new Rectangle(
                     blackCenters[i] - blackW / 2,
                     Bounds.Y,
                     blackW,
@@ -438,7 +438,7 @@ namespace TrickyTracker.UI
 
             for (int i = 0; i < _octaveRects.Length; i++)
             {
-                _octaveRects[i] = new Raylib_cs.Rectangle(
+                _octaveRects[i] = new Rectangle(
                     startX + i * (boxW + boxPad), boxY,
                     boxW, boxH);
             }
@@ -447,7 +447,7 @@ namespace TrickyTracker.UI
         /// <summary>
         /// Repositions the onscreen keyboard strip and recomputes its key and octave rectangles.
         /// </summary>
-        public void UpdateLayout(Raylib_cs.Rectangle bounds)
+        public void UpdateLayout(Rectangle bounds)
         {
             Bounds = bounds;
             UpdateKeyRects();
