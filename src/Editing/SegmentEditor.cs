@@ -110,9 +110,9 @@ public static class SegmentEditor
         }
         else
         {
-            // The "no_note" key is passed while the success toast passes null. The key presumably
-            // lets repeated messages be grouped.
-            UIManager.Toast($"No note to change", ToastManager.Severity.Notice, "no_note");
+            // The "no_note" key is passed while the success toast passes null. A repeat with the
+            // key updates the toast already shown instead of stacking another.
+            UIManager.Toast("No note to change", ToastManager.Severity.Notice, "no_note");
         }
     }
 

@@ -192,7 +192,7 @@ namespace TrickyTracker.UI
         }
 
         /// <summary>
-        /// Exports the project as a ca65-compatible assembly file.
+        /// Exports the project as 68k assembly: a data file and a code file.
         /// </summary>
         public static void ExportProjectAssembly()
         {
@@ -209,12 +209,12 @@ namespace TrickyTracker.UI
             string codeFilePath = Path.Combine(dataDir, codeFileName);
 
             string dataContent = AsmExporter.ExportDataFile();
-            // Ensure LF line endings for ca65 assembler compatibility
+            // Ensure LF line endings for the 68k assembler
             dataContent = dataContent.Replace("\r\n", "\n");
             File.WriteAllText(dataFilePath, dataContent);
 
             string codeContent = AsmExporter.ExportCodeFile();
-            // Ensure LF line endings for ca65 assembler compatibility
+            // Ensure LF line endings for the 68k assembler
             codeContent = codeContent.Replace("\r\n", "\n");
             File.WriteAllText(codeFilePath, codeContent);
 

@@ -25,7 +25,7 @@ public class UITextInputModal : UIModal
     private const int Padding = 16;
 
     /// <summary>
-    /// Holding Backspace or Delete repeats the edit: presumably one step on press, then a 0.5 s
+    /// Holding Backspace or Delete repeats the edit: one step on press, then one after a 0.5 s
     /// delay, then every 0.05 s.
     /// </summary>
     private readonly KeyRepeater _backspaceRepeater = new(KeyboardKey.Backspace, 0.5f, 0.05f);
