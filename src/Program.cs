@@ -51,7 +51,7 @@ internal static class Program
         {
             // This blocks startup for at most 10 seconds. If the check has not finished by then,
             // startup continues and the status is still flagged for display.
-            Core.UpdateChecker.CheckForUpdatesAsync().Wait(TimeSpan.FromSeconds(10));
+            UpdateChecker.CheckForUpdatesAsync().Wait(TimeSpan.FromSeconds(10));
             _showStartupUpdateStatus = true;
         }
         
@@ -74,7 +74,7 @@ internal static class Program
             if (_showStartupUpdateStatus)
             {
                 UIManager.ShowStartupUpdateStatus();
-                Core.UpdateChecker.StartupNotificationShown = true;
+                UpdateChecker.StartupNotificationShown = true;
                 _showStartupUpdateStatus = false;
             }
             

@@ -762,7 +762,7 @@ namespace TrickyTracker.Core
             }
 
             // Flash the instrument editor for this instrument
-            UI.UIManager.InstrumentEditor?.TriggerInstrumentFlash(instrumentIndex);
+            UIManager.InstrumentEditor?.TriggerInstrumentFlash(instrumentIndex);
         }
 
         /// <summary>
@@ -851,7 +851,7 @@ namespace TrickyTracker.Core
             Raylib.PlaySound(_previewSound);
 
             // Flash the instrument editor for this instrument
-            UI.UIManager.InstrumentEditor?.TriggerInstrumentFlash(instrumentIndex);
+            UIManager.InstrumentEditor?.TriggerInstrumentFlash(instrumentIndex);
         }
 
         /// <summary>

@@ -427,7 +427,7 @@ public static class SegmentEditor
     private static int FindFirstUnusedSegmentId()
     {
         // Gather all segment IDs used in the arrangement (all channels)
-        var usedIds = new System.Collections.Generic.HashSet<int>();
+        var usedIds = new HashSet<int>();
         
         for (int ch = 0; ch < 4; ch++)
         {

@@ -95,18 +95,18 @@ public static partial class AsmImporter
             }
 
             // Log what was parsed
-            System.Console.WriteLine("=== ASM IMPORT DEBUG ===");
-            System.Console.WriteLine($"Project: {projectName}");
-            System.Console.WriteLine($"Notes: {noteTable.Count}");
-            System.Console.WriteLine($"Segments: {segments.Count}");
-            System.Console.WriteLine($"Arrangements: {channelArrangements.Count} channels, lengths: {string.Join(", ", channelArrangements.Select(a => a.Count))}");
-            System.Console.WriteLine($"Instruments: {instrumentData.Count}");
+            Console.WriteLine("=== ASM IMPORT DEBUG ===");
+            Console.WriteLine($"Project: {projectName}");
+            Console.WriteLine($"Notes: {noteTable.Count}");
+            Console.WriteLine($"Segments: {segments.Count}");
+            Console.WriteLine($"Arrangements: {channelArrangements.Count} channels, lengths: {string.Join(", ", channelArrangements.Select(a => a.Count))}");
+            Console.WriteLine($"Instruments: {instrumentData.Count}");
             for (int i = 0; i < instrumentData.Count; i++)
-                System.Console.WriteLine($"  [{i}] {instrumentData[i].Comment} - vol={instrumentData[i].Volume}, psl={instrumentData[i].PitchSlide}, vsl={instrumentData[i].VolumeSlide}");
-            System.Console.WriteLine($"Generation: {generationData.Count}");
+                Console.WriteLine($"  [{i}] {instrumentData[i].Comment} - vol={instrumentData[i].Volume}, psl={instrumentData[i].PitchSlide}, vsl={instrumentData[i].VolumeSlide}");
+            Console.WriteLine($"Generation: {generationData.Count}");
             for (int i = 0; i < generationData.Count; i++)
-                System.Console.WriteLine($"  [{i}] {generationData[i].PrimaryType}+{generationData[i].SecondaryType} mix={generationData[i].MixAmount} shift={generationData[i].SecondaryShift} - {generationData[i].Comment}");
-            System.Console.WriteLine("========================");
+                Console.WriteLine($"  [{i}] {generationData[i].PrimaryType}+{generationData[i].SecondaryType} mix={generationData[i].MixAmount} shift={generationData[i].SecondaryShift} - {generationData[i].Comment}");
+            Console.WriteLine("========================");
 
             // Import into current project state
             ApplyImportedData(projectName, noteTable, segments, channelArrangements, instrumentData, generationData);
@@ -116,7 +116,7 @@ public static partial class AsmImporter
         catch (Exception ex)
         {
             UIManager.Toast($"Import failed: {ex.Message}", ToastManager.Severity.Notice);
-            System.Console.WriteLine($"Import Exception: {ex}");
+            Console.WriteLine($"Import Exception: {ex}");
             return false;
         }
     }

@@ -270,7 +270,7 @@ public class ArrangementView : UIComponent
         {
             // Inserting at ArrangementLength appends the new row after the last one.
             ArrangementEditor.InsertRow(MusicData.ArrangementLength);
-            System.Console.WriteLine("clicked add row");
+            Console.WriteLine("clicked add row");
             UIManager.ConsumeMouseClick();
         }
 

@@ -590,9 +590,9 @@ namespace TrickyTracker.UI
             float contentHeight = screenH - topMargin - statusHeight - 10;
 
             float availableW = screenW - 20 - (2 * gap);
-            float col1W = System.Math.Max(200, availableW * 0.38f);
-            float col2W = System.Math.Max(200, availableW * 0.36f);
-            float col3W = System.Math.Max(200, availableW * 0.26f);
+            float col1W = Math.Max(200, availableW * 0.38f);
+            float col2W = Math.Max(200, availableW * 0.36f);
+            float col3W = Math.Max(200, availableW * 0.26f);
 
             var headerBounds = new Rectangle(0, 0, screenW, headerHeight);
             var statusBounds = new Rectangle(0, screenH - statusHeight, screenW, statusHeight);
