@@ -12,7 +12,7 @@ public static class MusicData
     /// The compression score stores an arrangement entry in one byte, so segment ids stop at 255.
     /// </summary>
     private const int MaxSegmentIndex = 255;
-    private const int MaxArrangementLength = 256;
+    public const int MaxArrangementLength = 256;
     private const int DefaultArrangementLength = 16;
     private const int DefaultPacing = 8;
 

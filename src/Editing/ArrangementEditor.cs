@@ -76,8 +76,8 @@ public static class ArrangementEditor
     public static int CurrentPosition
     {
         get => _currentPosition;
-        // The clamp uses the arrangement length at the moment of assignment. If the arrangement
-        // shrinks later, the stored position is not re-clamped until it is next assigned.
+        // The clamp uses the arrangement length at the moment of assignment. MusicData assigns
+        // the position again whenever the length changes, so a shrink clamps it too.
         set => _currentPosition = Math.Clamp(value, 0, MusicData.ArrangementLength - 1);
     }
 
@@ -295,7 +295,7 @@ public static class ArrangementEditor
             return;
 
         // Check if we have room to grow
-        if (MusicData.ArrangementLength >= 256)
+        if (MusicData.ArrangementLength >= MusicData.MaxArrangementLength)
             return; // Max size reached
 
         UndoManager.SaveSnapshot();
