@@ -95,22 +95,22 @@ public static class BinaryExporter
     {
         // Instruments are written in ExportIndex order regardless of list order, so the replay
         // routine can index them directly.
-        foreach (var (waveformIndex, entry) in exportData.InstrumentEntries.OrderBy(e => e.ExportIndex).Select(e => (e.ExportIndex, e.Instrument)))
+        foreach (var (waveformIndex, instrument) in exportData.InstrumentEntries.OrderBy(e => e.ExportIndex).Select(e => (e.ExportIndex, e.Instrument)))
         {
             // A null instrument still takes an 8-byte all-zero record so later indices keep their
             // offsets.
-            if (entry is not null)
+            if (instrument is not null)
             {
-                var volume = Math.Clamp(entry.Volume, 0, 255);
+                var volume = Math.Clamp(instrument.Volume, 0, 255);
                 // Pitch slide is negated before clamping, so the sign in the file is the opposite
                 // of the editor value.
-                var pitchSlide = ClampToInt16(-entry.PitchSlide);
+                var pitchSlide = ClampToInt16(-instrument.PitchSlide);
                 // Dividing by 4 truncates toward zero, so slides of -3 to 3 would otherwise
                 // vanish; the check below keeps them at -1 or 1.
-                var volumeSlide = (short)(entry.VolumeSlide / 4);
+                var volumeSlide = (short)(instrument.VolumeSlide / 4);
 
-                if (volumeSlide == 0 && entry.VolumeSlide != 0)
-                    volumeSlide = entry.VolumeSlide > 0 ? (short)1 : (short)-1;
+                if (volumeSlide == 0 && instrument.VolumeSlide != 0)
+                    volumeSlide = instrument.VolumeSlide > 0 ? (short)1 : (short)-1;
 
                 volumeSlide = ClampToInt16(volumeSlide);
 
